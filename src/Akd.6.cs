@@ -1,10 +1,7 @@
 using System.Text.Json;
-using Application = System.Windows.Application;
-using Clipboard = System.Windows.Clipboard;
 using CY.Arayuz;
 using CY.Belge;
 using CY.Veri;
-using static CY.Arayuz.CyAraclari;
 
 namespace AkuaDefter;
 

@@ -74,7 +74,51 @@ namespace AkuaDefter
             double Uretim, double Kapasite, double? Yuzde, double Projeksiyon, double? ProjYuzde);
 
         public sealed partial record SevkTutarlari(
-            double AkuaBrut, double AkuaKom, double AkuaNet,
-            double DefterBrut, double DefterKom, double DefterNet);
+            double Kdv, double Komisyon, double Rusum,
+            double Stopaj, double Kesinti, double Net);
+
+        /// <summary>Günlük yem önerisi: kullanılan ağırlık, su değerleri, tablo oranı, çarpan, kilit ve notlar.</summary>
+        public sealed class YemOnerisi
+        {
+            public double? T { get; set; }
+            public double? O2 { get; set; }
+            public bool TTahmini { get; set; }
+            public double OrtG { get; set; }
+            public double Biyokutle { get; set; }
+            public double? Oran { get; set; }
+            public double? Granul { get; set; }
+            public double Carpan { get; set; } = 1;
+            public string? Kilit { get; set; }
+            public double Kg { get; set; }
+            public List<string> Notlar { get; } = [];
+            public List<string> Uyarilar { get; } = [];
+        }
+
+        /// <summary>Partinin hasat kilidi: "yok", "arinma" ya da "ihbar".</summary>
+        public sealed class KilitDurumu
+        {
+            public string Tur { get; init; } = "yok";
+            public string Mesaj { get; init; } = "";
+            public string? Bitis { get; init; }
+            public double KalanDg { get; init; }
+            public string? TedaviNo { get; init; }
+        }
+
+        /// <summary>Bir tedavinin ilaç arınma durumu (derece-gün sayacı).</summary>
+        public sealed class ArinmaDurumu
+        {
+            public bool Var { get; set; }
+            public double Hedef { get; set; }
+            public double Dg { get; set; }
+            public double KalanDg { get; set; }
+            public bool Tamam { get; set; }
+            public bool OnayBekliyor { get; set; }
+            public string? Bitis { get; set; }
+        }
+
+        /// <summary>Saha girişinde bir dolu ünite: parti, o günün ve dünün kalemi, seçili yem ve öneri.</summary>
+        public sealed record SahaSatiri(
+            CY.Veri.Kayit Unite, CY.Veri.Kayit Parti, CY.Veri.Kayit? Kalem, CY.Veri.Kayit? Dun,
+            long YemId, YemOnerisi Oneri);
     }
 }

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
-using ALMERO.Arayuz;
-using ALMERO.Belge;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Belge;
+using CY.Veri;
 
 namespace AkuaDefter;
 

@@ -1,5 +1,5 @@
-using ALMERO.Arayuz;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Veri;
 using System; using System.Collections.Generic; using System.Globalization; using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

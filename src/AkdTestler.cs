@@ -53,7 +53,7 @@ public static class AkdTestler
         });
         var tur = K(app, "balik_turu", new Kayit
         {
-            ["ad"] = "Deneme alabalığı " + kod, ["varsayilan_tgc"] = 0.2m, ["hedef_hasat_g"] = 350,
+            ["ad"] = "Deneme alabalığı " + kod, ["varsayilan_tgc"] = 2m, ["hedef_hasat_g"] = 350,
             ["min_buyume_sicaklik"] = 3, ["max_yem_sicaklik"] = 21,
             ["o2_azalt_esik"] = 7, ["o2_alarm"] = 6, ["o2_durdur_esik"] = 5,
             ["min_aclik_saat"] = 48, ["min_ornek_adet"] = 50, ["tartim_araligi_gun"] = 21,

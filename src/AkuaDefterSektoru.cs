@@ -188,7 +188,7 @@ namespace AkuaDefter
             {
                 // The batch is recalculated before the units are updated, so the units see the
                 // fresh batch values.
-                Akd.PartiYenile(app, k.Id, kaydet: false);
+                Akd.PartiYenile(app, k.Id, denetle: false);
                 Akd.UniteGuncelle(app, k["unite_id"], Akd.T(k["stoklama_tarihi"]));
                 if (Akd.Hafiza("bp_eski_unite_" + k.Id, null, true) is long e && e != 0) Akd.UniteGuncelle(app, e, null);
             });
@@ -320,15 +320,15 @@ namespace AkuaDefter
             // code returns 0.
             var kbn = app.Db.DegerTam("SELECT `id` FROM `tesis` WHERE `kod` = 'KBN' LIMIT 1");
             var hzr = app.Db.DegerTam("SELECT `id` FROM `tesis` WHERE `kod` = 'HZR' LIMIT 1");
-            if (hzr != 0) yield return new EkranSenaryosu("sayfa-saha-girisi-tablo", "s:saha-girisi", new { t = hzr, mod = "tablo" });
-            if (kbn != 0) yield return new EkranSenaryosu("sayfa-saha-girisi-keban", "s:saha-girisi", new { t = kbn });
-            if (kbn != 0) yield return new EkranSenaryosu("sayfa-ciftlik-haritasi-kilit", "s:ciftlik-haritasi", new { t = kbn, mod = "kilit" });
+            if (hzr != 0) yield return new EkranSenaryosu("sayfa-saha-girisi-tablo", "s:saha-girisi", new { tesis = hzr, mod = "tablo" });
+            if (kbn != 0) yield return new EkranSenaryosu("sayfa-saha-girisi-keban", "s:saha-girisi", new { tesis = kbn });
+            if (kbn != 0) yield return new EkranSenaryosu("sayfa-ciftlik-haritasi-kilit", "s:ciftlik-haritasi", new { tesis = kbn, olcut = "kilit" });
             var bp = app.Db.DegerTam("SELECT `id` FROM `balik_parti` WHERE `durum` = 'aktif' ORDER BY `biyokutle_kg` DESC LIMIT 1");
-            if (bp != 0) yield return new EkranSenaryosu("sayfa-parti-analiz-parti", "s:parti-analiz", new { bp });
+            if (bp != 0) yield return new EkranSenaryosu("sayfa-parti-analiz-parti", "s:parti-analiz", new { parti = bp });
             var ih = app.Db.DegerTam("SELECT `id` FROM `balik_parti` WHERE `hasat_kilidi` = 'ihbar' LIMIT 1");
-            if (ih != 0) yield return new EkranSenaryosu("sayfa-parti-analiz-ihbar", "s:parti-analiz", new { bp = ih });
+            if (ih != 0) yield return new EkranSenaryosu("sayfa-parti-analiz-ihbar", "s:parti-analiz", new { parti = ih });
             var hb = app.Db.DegerTam("SELECT `id` FROM `sevkiyat` WHERE `fiyat_durum` = 'hal_bekliyor' LIMIT 1");
-            if (hb != 0) yield return new EkranSenaryosu("sayfa-hal-mutabakat-sevk", "s:hal-mutabakat", new { sv = hb });
+            if (hb != 0) yield return new EkranSenaryosu("sayfa-hal-mutabakat-sevk", "s:hal-mutabakat", new { sevk = hb });
             yield return new EkranSenaryosu("rapor-olum-analizi", "r:olum-analizi");
             yield return new EkranSenaryosu("rapor-ilac-defteri", "r:ilac-defteri");
         }

@@ -7,10 +7,9 @@ using System.Windows.Controls;
 using CY.Arayuz;
 using CY.Belge;
 using CY.Veri;
-using static AkdArayuz;
+using static AkuaDefter.AkdArayuz;
 using static CY.Arayuz.Ui;
 using static CY.Veri.Cevir;
-using static CY.Veri.Kismet;
 
 namespace AkuaDefter;
 
@@ -166,7 +165,7 @@ public static class PartiAnalizSayfasi
     {
         var iz = Akd.PartiIzlenebilirlik(app, p);
         var agac = Ui.Dikey(4);
-        foreach (var x in iz.Ust.Reverse())
+        foreach (var x in Enumerable.Reverse(iz.Ust))
             agac.Children.Add(Satir("↑", x, OlayEki(x, false)));
         var simdi = Satir("●", p, OlayEki(p, true));
         agac.Children.Add(simdi);
