@@ -479,7 +479,7 @@ public static class AkdDemo
                     ["notlar"] = "Kırmızı ağız; Elazığ Veteriner Kontrol Enstitüsü izolasyon + antibiyogram. Premiks yeme kaplanarak verildi."
                 }, null, ref bag);
             }
-            if (gun == -28)
+            if (gun == -41)
             {
                 Yenile(ref bag);
                 Kaydet("tedavi", new()
@@ -494,7 +494,7 @@ public static class AkdDemo
                     ["doz"] = 20,
                     ["doz_birimi"] = "mg_kg_balik_gun",
                     ["baslangic"] = tarih,
-                    ["bitis"] = Gun(-19, ref bag),
+                    ["bitis"] = Gun(-32, ref bag),
                     ["sonuc"] = "iyilesti",
                     ["arinma_onaylayan"] = null,
                     ["notlar"] = "Ölüm artışı ve deri lezyonları; 10 gün ilaçlı yem."
