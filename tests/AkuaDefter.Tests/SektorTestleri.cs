@@ -1,6 +1,5 @@
 using CY.Arayuz;
 using CY.Veri;
-using Xunit;
 
 namespace AkuaDefter.Tests;
 

@@ -85,7 +85,7 @@ public static class Baslat
             switch (komut)
             {
                 case "test": return Testler(sektor);
-                case "demo": return DemoYukle(sektor);
+                case "demo": return Demo(sektor);
                 case "ekran": return Ekranlar(sektor);
                 case "belge" when args.Length == 4:
                 {
@@ -129,14 +129,20 @@ public static class Baslat
         return kalan == 0 ? 0 : 1;
     }
 
-    static int DemoYukle(ArayuzSektoru sektor)
+    /// <summary>Writes the sector's demo company, signed in as an administrator, in one transaction.</summary>
+    public static void DemoYukle(Uygulama app)
+    {
+        YoneticiOturumu(app);
+        var yukle = app.Davranis.DemoYukleyici ?? throw new Hata("Bu sektörün demo verisi yok.");
+        app.Db.Islem(() => { yukle(app); return 0; });
+    }
+
+    static int Demo(ArayuzSektoru sektor)
     {
         var dosya = VeritabaniDosyasi(sektor);
         File.Delete(dosya);
         using var app = Baglan(sektor, dosya);
-        YoneticiOturumu(app);
-        var yukle = app.Davranis.DemoYukleyici ?? throw new Hata("Bu sektörün demo verisi yok.");
-        app.Db.Islem(() => { yukle(app); return 0; });
+        DemoYukle(app);
         Console.WriteLine("Demo: " + Path.GetFullPath(dosya));
         foreach (var t in app.Sema.Tablolar.Keys)
             Console.WriteLine($"  {t,-22} {app.Db.DegerTam($"SELECT COUNT(*) FROM {app.Db.Q(t)}"),6}");
