@@ -1,5 +1,4 @@
 // Stand-in for the missing CY host framework: exports to files (documents as Markdown, tables as CSV).
-using System.Globalization;
 using System.IO;
 using System.Text;
 using CY.Belge;
@@ -42,13 +41,7 @@ public static class DisaAktar
 
     private static string Alan(object? deger)
     {
-        var s = deger switch
-        {
-            null => "",
-            DateTime t => t.ToString(t.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
-            IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-            _ => deger.ToString() ?? ""
-        };
+        var s = Cevir.Metin(deger);
         return s.IndexOfAny([',', '"', '\r', '\n']) >= 0 ? "\"" + s.Replace("\"", "\"\"") + "\"" : s;
     }
 
