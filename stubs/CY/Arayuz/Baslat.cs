@@ -115,12 +115,18 @@ public static class Baslat
         return AnaPencere.Ac(app, sektor);
     }
 
-    static int Testler(ArayuzSektoru sektor)
+    /// <summary>The names of the sector's own tests (d.Test), in registration order.</summary>
+    public static IEnumerable<string> TestAdlari(ArayuzSektoru sektor)
     {
         var d = new Davranis();
         sektor.Davranislar(d);
+        return d.Testler.Select(t => t.Ad);
+    }
+
+    static int Testler(ArayuzSektoru sektor)
+    {
         int gecen = 0, kalan = 0;
-        foreach (var (ad, _) in d.Testler)
+        foreach (var ad in TestAdlari(sektor))
         {
             try { TestCalistir(sektor, ad); gecen++; Console.WriteLine("ok   " + ad); }
             catch (Exception e) { kalan++; Console.WriteLine("FAIL " + ad + ": " + e.Message); }
