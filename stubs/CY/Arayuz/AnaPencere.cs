@@ -133,8 +133,7 @@ sealed class Pencere : Window
         Grup("Tablolar");
         foreach (var t in app.Sema.Tablolar.Values)
         {
-            var ad = t.Baslik.Length > 0 ? t.Baslik : t.Ad;
-            Oge(ad, () => Goster(ad, () => TabloListesi(t.Ad), t.Ad));
+            Oge(t.Etiket, () => Goster(t.Etiket, () => TabloListesi(t.Ad), t.Ad));
         }
     }
 
@@ -267,7 +266,7 @@ sealed class KayitKarti : Window
         try { k = app.Bul(tablo, id); }
         catch (Hata) { Close(); return; }
         var t = app.Sema.Tablolar[tablo];
-        Title = (t.Baslik.Length > 0 ? t.Baslik : tablo) + " · " + app.GorunumAdi(tablo, id);
+        Title = t.Etiket + " · " + app.GorunumAdi(tablo, id);
         form = new KayitFormu(app, tablo, k, t.Kalem is null ? null : app.Kalemler(tablo, id));
 
         var dugmeler = new WrapPanel();
@@ -292,11 +291,7 @@ sealed class KayitKarti : Window
         var k = form.Degisenler();
         var kalemler = form.Kalemler();
         if (k.Count == 0 && kalemler is null) { app.Bildir("bilgi", "Değişiklik yok."); return; }
-        if (KayitIslemleri.Dene(app, () => app.Kaydet(tablo, k, id, kalemler)))
-        {
-            app.Bildir("basari", Title + " kaydedildi.");
-            KayitIslemleri.Duyur(tablo);
-        }
+        if (KayitIslemleri.Dene(app, () => app.Kaydet(tablo, k, id, kalemler))) KayitIslemleri.Duyur(tablo);
     }
 
     void Sil()
@@ -324,7 +319,7 @@ sealed class YeniKayitFormu : Window
     YeniKayitFormu(Uygulama app, string tablo, object? doldur)
     {
         var t = app.Sema.Tablolar[tablo];
-        Title = "Yeni " + (t.Baslik.Length > 0 ? t.Baslik : tablo);
+        Title = "Yeni " + t.Etiket;
         Width = 900;
         Height = 720;
         WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -332,7 +327,7 @@ sealed class YeniKayitFormu : Window
 
         var on = new SayfaBaglami(doldur).Parametreler;
         var ilk = new Kayit();
-        foreach (var (a, d) in t.Varsayilanlar) ilk[a] = d switch { "bugun" => Tr.Bugun(), "simdi" => Tr.Simdi(), _ => d };
+        foreach (var (a, d) in t.Varsayilanlar) ilk[a] = Uygulama.VarsayilanDeger(d);
         foreach (var (a, d) in on) ilk[a] = d;
         var form = new KayitFormu(app, tablo, ilk, null);
 
@@ -342,7 +337,6 @@ sealed class YeniKayitFormu : Window
             var k = form.Degisenler();
             foreach (var (a, d) in on) if (!k.ContainsKey(a)) k[a] = d;
             if (!KayitIslemleri.Dene(app, () => yeniId = app.Kaydet(tablo, k, null, form.Kalemler()))) return;
-            app.Bildir("basari", Title + " kaydedildi.");
             KayitIslemleri.Duyur(tablo);
             DialogResult = true;
         });
@@ -400,7 +394,7 @@ sealed class KayitFormu
         if (t.Kalem is { } kt && app.Sema.Tablolar.TryGetValue(kt, out kalemTablosu))
         {
             foreach (var s in kalemler ?? []) SatirEkle(s);
-            govde.Children.Add(Ui.Kart(satirPaneli, kalemTablosu.Baslik.Length > 0 ? kalemTablosu.Baslik : kt,
+            govde.Children.Add(Ui.Kart(satirPaneli, kalemTablosu.Etiket,
                 Ui.Buton("Satır ekle", "ikincil", "ekle", () => { SatirEkle(new Kayit()); satirEklendiCikti = true; })));
         }
         Eleman = govde;
@@ -491,7 +485,7 @@ sealed class KayitFormu
     List<SecimOgesi> KayitSecenekleri(SemaTablo ht)
     {
         if (kayitSecenekleri.TryGetValue(ht.Ad, out var liste)) return liste;
-        var alan = ht.Gorunum ?? ht.Alanlar.FirstOrDefault(a => a.Tur == "metin")?.Ad;
+        var alan = ht.GorunumAlani;
         var sql = $"SELECT `id`{(alan is null ? "" : ", " + app.Db.Q(alan) + " AS `g`")} FROM {app.Db.Q(ht.Ad)} ORDER BY `id` DESC LIMIT 500";
         liste = app.Db.Satirlar(sql).Select(s => new SecimOgesi(s.Id.ToString(Inv), s.MetinVeyaNull("g") ?? "#" + s.Id)).ToList();
         kayitSecenekleri[ht.Ad] = liste;

@@ -28,6 +28,12 @@ public sealed class SemaTablo
     public List<(string Alan, string KalemAlani)> Toplamlar { get; } = [];
 
     public SemaAlan? Alan(string ad) => Alanlar.Find(a => a.Ad == ad);
+
+    /// <summary>The title, else the table's name.</summary>
+    public string Etiket => Baslik.Length > 0 ? Baslik : Ad;
+
+    /// <summary>The field a record is known by: the display field, else the first text field.</summary>
+    public string? GorunumAlani => Gorunum ?? Alanlar.FirstOrDefault(a => a.Tur == "metin")?.Ad;
 }
 
 /// <summary>

@@ -25,7 +25,8 @@ public sealed class Uygulama : IDisposable
 
     SemaTablo Tablo(string tablo) => Sema.Tablolar.TryGetValue(tablo, out var t) ? t : throw new Hata("Tanımsız tablo: " + tablo);
 
-    static object? VarsayilanDeger(string deger) => deger switch
+    /// <summary>A schema default as a value: bugun / simdi are today and now.</summary>
+    internal static object? VarsayilanDeger(string deger) => deger switch
     {
         "bugun" => Tr.Bugun(),
         "simdi" => Tr.Simdi(),
@@ -48,7 +49,7 @@ public sealed class Uygulama : IDisposable
             Kayit? eski = null;
             if (id is > 0)
             {
-                eski = Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id) ?? throw new Hata((t.Baslik.Length > 0 ? t.Baslik : tablo) + ": kayıt bulunamadı.");
+                eski = Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id) ?? throw new Hata(t.Etiket + ": kayıt bulunamadı.");
                 var birlesik = eski.Kopya();
                 foreach (var (alan, deger) in k) birlesik[alan] = deger;
                 k = birlesik;
@@ -78,7 +79,7 @@ public sealed class Uygulama : IDisposable
             if (kalemler is not null && t.Kalem is { } kalemTablo) KalemleriYaz(tablo, kalemTablo, yeniId, kalemler);
 
             foreach (var sonra in Davranis.KaydetSonralar(tablo)) sonra(k, eski, this, kalemler);
-            if (secenek?.Sessiz != true) Bildir("basari", (t.Baslik.Length > 0 ? t.Baslik : tablo) + " kaydedildi.");
+            if (secenek?.Sessiz != true) Bildir("basari", t.Etiket + " kaydedildi.");
             return yeniId;
         });
 
@@ -153,8 +154,7 @@ public sealed class Uygulama : IDisposable
     /// <summary>The text a record is known by: its display field, else its number.</summary>
     public string GorunumAdi(string tablo, long id)
     {
-        var t = Tablo(tablo);
-        var alan = t.Gorunum ?? t.Alanlar.FirstOrDefault(a => a.Tur == "metin")?.Ad;
+        var alan = Tablo(tablo).GorunumAlani;
         var deger = alan is null ? null : Db.DegerMetin($"SELECT {Db.Q(alan)} FROM {Db.Q(tablo)} WHERE `id` = ?", id);
         return string.IsNullOrEmpty(deger) ? "#" + id : deger;
     }
