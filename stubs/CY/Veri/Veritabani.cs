@@ -54,22 +54,21 @@ public sealed class Veritabani : IDisposable
         var nokta = "n" + derinlik;
         if (derinlik == 0) islem = baglanti.BeginTransaction();
         else islem!.Save(nokta);
+        var acik = islem;
         derinlik++;
-        try
-        {
-            var sonuc = @is();
-            derinlik--;
-            if (derinlik == 0) { islem.Commit(); islem = null; }
-            else islem.Release(nokta);
-            return sonuc;
-        }
+        T sonuc;
+        try { sonuc = @is(); }
         catch
         {
             derinlik--;
-            if (derinlik == 0) { islem.Rollback(); islem = null; }
-            else islem.Rollback(nokta);
+            if (derinlik == 0) { acik.Rollback(); islem = null; }
+            else acik.Rollback(nokta);
             throw;
         }
+        derinlik--;
+        if (derinlik == 0) { acik.Commit(); islem = null; }
+        else acik.Release(nokta);
+        return sonuc;
     }
 
     /// <summary>A value as SQLite takes it: decimals as REAL, a string list comma-joined, dates as text.</summary>
