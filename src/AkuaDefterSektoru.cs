@@ -189,7 +189,7 @@ namespace AkuaDefter
                 // The batch is recalculated before the units are updated, so the units see the
                 // fresh batch values.
                 Akd.PartiYenile(app, k.Id, denetle: false);
-                Akd.UniteGuncelle(app, k["unite_id"], Akd.T(k["stoklama_tarihi"]));
+                Akd.UniteGuncelle(app, k["unite_id"], Akd.T(k["kapanis_tarihi"]));
                 if (Akd.Hafiza("bp_eski_unite_" + k.Id, null, true) is long e && e != 0) Akd.UniteGuncelle(app, e, null);
             });
             // The unit's link to the batch is cleared before deletion, so no unit keeps pointing

@@ -72,6 +72,14 @@ public class KayitTestleri
         Assert.True(Cevir.Bos(u["aktif_parti_id"]));
         Assert.Equal("dinlenmede", u.Metin("durum"));
 
+        // Destroyed today, as the batch analysis page saves it: the unit rests from today, not from stocking.
+        var k3 = o.Kur("PRI", -46);
+        o.K("unite", new Kayit { ["dinlenme_gun"] = 14 }, k3.Unite);
+        o.K("balik_parti", new Kayit { ["durum"] = "imha", ["kapanis_tarihi"] = Tr.Bugun() }, k3.Parti);
+        u = o.Bul("unite", k3.Unite);
+        Assert.Equal(("dinlenmede", Tr.Bugun()), (u.Metin("durum"), Akd.T(u["bosaltma_tarihi"])));
+        Assert.Equal(14, Akd.DinlenmeKalan(u));
+
         var k2 = o.Kur("PRK");
         o.K("balik_parti", new Kayit { ["durum"] = "kapandi", ["kapanis_tarihi"] = Tr.Bugun() }, k2.Parti);
         o.App.Kimlik.OturumAc(o.App.KullaniciOlustur("Üretim", "uretim@test.local", "x", "uretim"));
