@@ -132,6 +132,9 @@ public class KayitTestleri
 
         // Fed yesterday until 17:00, so 15 hours of fasting against the species' 48.
         Assert.Contains("Aç bırakma süresi", Ortam.Red(() => o.K("hasat", Hasat("kismi"), kalemler: Kalem(100))));
+        // The same time typed as the lists show it.
+        var listedeki = new Kayit { ["hasat_tarihi"] = Tr.TarihBicim(Tr.Bugun()) + " 08:00" };
+        Assert.Contains("Aç bırakma süresi", Ortam.Red(() => o.K("hasat", Hasat("kismi").Birlestir(listedeki), kalemler: Kalem(100))));
         var h = o.K("hasat", Hasat("tam").Birlestir(new Kayit { ["aclik_gerekcesi"] = "Sipariş" }), kalemler: Kalem(1000));
         Assert.Equal(15, F(o.Bul("hasat", h)["aclik_saat"]));
         Assert.Equal("hasat_edildi", o.Bul("balik_parti", k.Parti).Metin("durum"));

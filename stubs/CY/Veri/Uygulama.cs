@@ -1,4 +1,6 @@
 // Stand-in for the missing CY host framework: the running application — database, save pipeline, settings, users, notices.
+using System.Globalization;
+
 namespace CY.Veri;
 
 public sealed class Uygulama : IDisposable
@@ -33,6 +35,14 @@ public sealed class Uygulama : IDisposable
         _ => deger,
     };
 
+    /// <summary>Date and date-time fields in their stored form (yyyy-MM-dd, yyyy-MM-dd HH:mm:ss); a text that is no date stays.</summary>
+    static void Tarihler(SemaTablo t, Kayit k)
+    {
+        foreach (var (alan, deger) in k.ToList())
+            if (t.Alan(alan) is { Tur: "tarih" or "tarihsaat" } a && Cevir.Tarih(deger) is { } d)
+                k[alan] = d.ToString(a.Tur == "tarih" ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+    }
+
     void Formuller(SemaTablo t, Kayit k)
     {
         foreach (var (alan, ifade) in t.Formuller) k[alan] = Db.Formul(t, ifade, k);
@@ -40,7 +50,7 @@ public sealed class Uygulama : IDisposable
 
     /// <summary>
     /// Saves a record and its lines in one transaction: merge with the stored row (<c>eski</c>) or apply
-    /// defaults and numbering, formulas and totals, the before-hooks, the row, the lines, the after-hooks.
+    /// defaults and numbering, dates in their stored form, formulas and totals, the before-hooks, the row, the lines, the after-hooks.
     /// </summary>
     public long Kaydet(string tablo, Kayit k, long? id = null, List<Kayit>? kalemler = null, KaydetSecenek? secenek = null)
         => Db.Islem(() =>
@@ -64,9 +74,10 @@ public sealed class Uygulama : IDisposable
                 if (t.Numara is var (numaraAlani, onek) && Cevir.Bos(k[numaraAlani]))
                     k[numaraAlani] = YeniNumara(tablo, numaraAlani, onek);
             }
+            Tarihler(t, k);
             if (kalemler is not null && t.Kalem is { } kalemTablosu)
             {
-                foreach (var kalem in kalemler) Formuller(Tablo(kalemTablosu), kalem);
+                foreach (var kalem in kalemler) { Tarihler(Tablo(kalemTablosu), kalem); Formuller(Tablo(kalemTablosu), kalem); }
                 foreach (var (alan, kalemAlani) in t.Toplamlar) k[alan] = kalemler.Sum(x => Cevir.Double(x[kalemAlani]));
             }
             Formuller(t, k);

@@ -1,5 +1,4 @@
 // Stand-in for the missing CY host framework: the database, one SQLite file through Microsoft.Data.Sqlite.
-using System.Globalization;
 using System.Text;
 using Microsoft.Data.Sqlite;
 
@@ -11,7 +10,6 @@ namespace CY.Veri;
 /// </summary>
 public sealed class Veritabani : IDisposable
 {
-    static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     readonly SqliteConnection baglanti;
     readonly Sema sema;
     SqliteTransaction? islem;
@@ -135,18 +133,11 @@ public sealed class Veritabani : IDisposable
         return komut.ExecuteNonQuery();
     }
 
-    /// <summary>The fields of <paramref name="k"/> that are real columns of the table, with their stored form.</summary>
+    /// <summary>The fields of <paramref name="k"/> that are real columns of the table.</summary>
     List<(string Alan, object? Deger)> Kolonlar(string tablo, Kayit k)
     {
         var t = sema.Tablolar.TryGetValue(tablo, out var st) ? st : throw new Hata("Tanımsız tablo: " + tablo);
-        var liste = new List<(string, object?)>();
-        foreach (var (alan, deger) in k)
-        {
-            if (t.Alan(alan) is not { } a) continue;
-            var tarih = a.Tur is "tarih" or "tarihsaat" ? Cevir.Tarih(deger) : null;
-            liste.Add((alan, tarih is { } d ? d.ToString(a.Tur == "tarih" ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss", Inv) : deger));
-        }
-        return liste;
+        return k.Where(x => t.Alan(x.Key) is not null).Select(x => (x.Key, x.Value)).ToList();
     }
 
     public long Ekle(string tablo, Kayit k)
