@@ -1,4 +1,4 @@
-// Stand-in for the missing CY host framework: the host's main window (navigation, content area, notices),
+// Stand-in for the missing CY host framework: the host's main window (after sign-in; navigation, content area, notices),
 // the record card, the new-record form and the record form they share.
 using System.Globalization;
 using System.Windows;
@@ -10,10 +10,12 @@ namespace CY.Arayuz;
 
 public static class AnaPencere
 {
-    /// <summary>Runs the main window until it is closed; returns the exit code.</summary>
+    /// <summary>Signs in through the sign-in window, then runs the main window until it is closed; returns the exit code.</summary>
     public static int Ac(Uygulama app, ArayuzSektoru sektor)
     {
-        var uygulama = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
+        // The sign-in window is the first window, so WPF takes it as the main window: nothing shuts down
+        // by itself until the real main window is set.
+        var uygulama = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
         RenkPaleti.Yukle(uygulama.Resources, sektor.Marka.Renk);
         // An error no page caught (e.g. a Hata from a button) becomes a notice instead of ending the program.
         uygulama.DispatcherUnhandledException += (_, e) =>
@@ -21,7 +23,11 @@ public static class AnaPencere
             app.Bildir("hata", HataMetni(e.Exception));
             e.Handled = true;
         };
-        return uygulama.Run(new Pencere(app, sektor));
+        if (new GirisPenceresi(app, sektor).ShowDialog() != true) return 0;
+        var pencere = new Pencere(app, sektor);
+        uygulama.MainWindow = pencere;
+        uygulama.ShutdownMode = ShutdownMode.OnMainWindowClose;
+        return uygulama.Run(pencere);
     }
 
     internal static string HataMetni(Exception e) => e is Hata ? e.Message : e.GetType().Name + ": " + e.Message;

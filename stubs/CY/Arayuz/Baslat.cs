@@ -1,5 +1,5 @@
 // Stand-in for the missing CY host framework: the host's start — sector base type, brand, screen scenarios,
-// and the command line (test, demo, belge, ekran) or, on Windows, the main window.
+// and the command line (test, demo, belge, ekran; signed in as an administrator) or, on Windows, sign-in and the main window.
 using System.IO;
 using System.Runtime.CompilerServices;
 using CY.Belge;
@@ -111,7 +111,6 @@ public static class Baslat
     static int Pencere(ArayuzSektoru sektor)
     {
         var app = Baglan(sektor, VeritabaniDosyasi(sektor));
-        YoneticiOturumu(app);
         return AnaPencere.Ac(app, sektor);
     }
 

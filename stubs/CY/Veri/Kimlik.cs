@@ -1,4 +1,5 @@
-// Stand-in for the missing CY host framework: plain sign-in — users in a table, each with one role.
+// Stand-in for the missing CY host framework: plain sign-in — users in a table, each with one role,
+// checked by e-mail and password.
 using System.Security.Cryptography;
 using System.Text;
 
@@ -29,12 +30,23 @@ public sealed class Kimlik
 
     public void OturumKapat() => Kullanici = null;
 
+    /// <summary>Signs in when the e-mail and password match a stored user; false when they do not.</summary>
+    public bool Giris(string eposta, string sifre)
+    {
+        var id = db.Deger("SELECT `id` FROM `kullanici` WHERE `eposta` = ? AND `sifre` = ?", eposta, Ozet(eposta, sifre));
+        if (id is null) return false;
+        OturumAc(Cevir.Tam(id));
+        return true;
+    }
+
+    /// <summary>What is stored for a password: SHA-256 of e-mail:password, in hex.</summary>
+    static string Ozet(string eposta, string sifre) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(eposta + ":" + sifre)));
+
     internal long Olustur(string ad, string eposta, string sifre, string rol)
     {
         if (db.Deger("SELECT `id` FROM `kullanici` WHERE `eposta` = ?", eposta) is not null)
             throw new Hata(eposta + " adresiyle bir kullanıcı zaten var.");
-        var ozet = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(eposta + ":" + sifre)));
-        db.Sorgu("INSERT INTO `kullanici` (`ad`, `eposta`, `sifre`, `rol`) VALUES (?, ?, ?, ?)", ad, eposta, ozet, rol);
+        db.Sorgu("INSERT INTO `kullanici` (`ad`, `eposta`, `sifre`, `rol`) VALUES (?, ?, ?, ?)", ad, eposta, Ozet(eposta, sifre), rol);
         return db.DegerTam("SELECT last_insert_rowid()");
     }
 }
