@@ -77,7 +77,8 @@ public sealed class Uygulama : IDisposable
             Tarihler(t, k);
             if (kalemler is not null && t.Kalem is { } kalemTablosu)
             {
-                foreach (var kalem in kalemler) { Tarihler(Tablo(kalemTablosu), kalem); Formuller(Tablo(kalemTablosu), kalem); }
+                var kt = Tablo(kalemTablosu);
+                foreach (var kalem in kalemler) { Tarihler(kt, kalem); Formuller(kt, kalem); }
                 foreach (var (alan, kalemAlani) in t.Toplamlar) k[alan] = kalemler.Sum(x => Cevir.Double(x[kalemAlani]));
             }
             Formuller(t, k);
