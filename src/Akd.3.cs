@@ -77,6 +77,13 @@ public static partial class Akd
             PartiYenile(app, kaynak.Id, false);
             UniteGuncelle(app, kaynak["unite_id"], tarih);
         }
+        // An edit that leaves fish in a source emptied by a move opens it again, as a delete does.
+        else if (eski != null && Cevir.Tam(kaynak["mevcut_adet"]) > 0 && kaynak.Metin("durum") == "transfer_edildi")
+        {
+            app.Db.Guncelle("balik_parti", new Kayit { ["durum"] = "aktif", ["kapanis_tarihi"] = null }, kaynak.Id);
+            PartiYenile(app, kaynak.Id, false);
+            UniteGuncelle(app, kaynak["unite_id"], null);
+        }
     }
 
     public static void TransferSilOnce(CY.Veri.Kayit k, CY.Veri.Uygulama app)

@@ -167,10 +167,8 @@ public static partial class Akd
         if (string.CompareOrdinal(tarih, Tr.Bugun()) < 0 && !Cevir.Bos(p["id"]))
             ortG = ModelGram(app, p, tarih, tur).G;
         else
-        {
             ortG = F(p["tahmini_ort_g"]);
-            if (ortG == 0) { ortG = F(p["stoklama_ort_g"]); }
-        }
+        if (ortG == 0) { ortG = F(p["stoklama_ort_g"]); }
         // Biomass is rebuilt from the stored head count, so it is only as fresh as the last
         // PartiYenile run.
         double bkt = Cevir.Tam(p["mevcut_adet"]) * ortG / 1000.0;

@@ -41,9 +41,9 @@ public static partial class Akd
     public static Kayit? Tur(Uygulama app, object? id) => Satir(app, "balik_turu", id);
 
     /// <summary>
-    /// Having no logged-in user also counts as authorised.
+    /// Only a logged-in administrator is authorised.
     /// </summary>
-    public static bool Yetkili(Uygulama app) => app.Kimlik.Kullanici is null || app.Kimlik.Yonetici;
+    public static bool Yetkili(Uygulama app) => app.Kimlik.Yonetici;
     public static string Rol(Uygulama app) => app.Kimlik.Rol ?? "";
 
     /// <summary>Hafıza deposuna yazar ya da anahtarı alıp siler (iş parçacığı başına).</summary>

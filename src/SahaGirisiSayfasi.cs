@@ -337,9 +337,8 @@ public static class SahaGirisiSayfasi
         // Listede yer almayan ünitelerin mevcut kalemleri korunuyor.
         foreach (var (uniteId, m) in mevcut)
             if (!islenen.Contains(uniteId)) kalemler.Add(m.Sec(new[] { "id", "unite_id" }.Concat(Alanlar)));
-        // Returning true still makes the caller announce and refresh the page, even though nothing
-        // was written.
-        if (kalemler.Count == 0) { app.Bildir("uyari", "Hiçbir ünite için değer girilmedi; kayıt yapılmadı."); return true; }
+        // Nothing was written, so false keeps the page and what was typed on it.
+        if (kalemler.Count == 0) { app.Bildir("uyari", "Hiçbir ünite için değer girilmedi; kayıt yapılmadı."); return false; }
 
         var ust = new CY.Veri.Kayit
         {

@@ -84,6 +84,8 @@ public class KayitTestleri
         o.K("balik_parti", new Kayit { ["durum"] = "kapandi", ["kapanis_tarihi"] = Tr.Bugun() }, k2.Parti);
         o.App.Kimlik.OturumAc(o.App.KullaniciOlustur("Üretim", "uretim@test.local", "x", "uretim"));
         Assert.Contains("Kapanmış parti", Ortam.Red(() => o.K("balik_parti", new Kayit { ["notlar"] = "değişiklik" }, k2.Parti)));
+        o.App.Kimlik.OturumKapat();
+        Assert.False(Akd.Yetkili(o.App));
     }
 
     [Fact]
@@ -110,6 +112,10 @@ public class KayitTestleri
         var t2 = Transfer(Unite("U-3", k.Tesis), 500);
         var yeni2 = o.Bul("transfer", t2).Tam("hedef_parti_id");
         Assert.Equal("transfer_edildi", o.Bul("balik_parti", k.Parti).Metin("durum"));
+        // Moving fewer on an edit leaves fish in the source, which opens again in its unit.
+        o.K("transfer", new Kayit { ["adet"] = 400 }, t2);
+        var acik = o.Bul("balik_parti", k.Parti);
+        Assert.Equal(("aktif", 100L, "dolu"), (acik.Metin("durum"), acik.Tam("mevcut_adet"), o.Bul("unite", k.Unite).Metin("durum")));
         o.App.Sil("transfer", t2);
         Assert.Equal(0, o.App.Db.DegerTam("SELECT COUNT(*) FROM `balik_parti` WHERE `id` = ?", yeni2));
         var kaynak = o.Bul("balik_parti", k.Parti);

@@ -18,8 +18,8 @@ public sealed class Kimlik
     /// <summary>The stand-in grants every operation; the sector's own rules check roles where they matter.</summary>
     public bool Izin(string tablo, string islem) => true;
 
-    /// <summary>True for an administrator, for the given role, or when nobody is signed in.</summary>
-    public bool RolIzinli(string rol) => Kullanici is null || Yonetici || Rol == rol;
+    /// <summary>True for a signed-in administrator or a user of the given role.</summary>
+    public bool RolIzinli(string rol) => Yonetici || Rol == rol;
 
     public List<Kayit> TumKullanicilar() => db.Satirlar("SELECT `id`, `ad`, `eposta`, `rol` FROM `kullanici` ORDER BY `id`");
 
