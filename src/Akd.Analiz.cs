@@ -30,8 +30,8 @@ public static partial class Akd
         if (string.CompareOrdinal(bit, bas) < 0) bit = bas;
         var gramSonuc = GramSerisi(app, p, bas, bit, tur, null);
         var seri = gramSonuc.Seri;
-        var g0StokAdet = seri.Count > 0 ? seri.First().Value : F(p["stoklama_ort_g"]);
-        var g0 = seri.TryGetValue(bas, out var g0x) ? g0x : g0StokAdet;
+        var ilkG = seri.Count > 0 ? seri.First().Value : F(p["stoklama_ort_g"]);
+        var g0 = seri.TryGetValue(bas, out var g0x) ? g0x : ilkG;
         var g1 = seri.TryGetValue(bit, out var g1x) ? g1x : (seri.Count > 0 ? seri.Last().Value : g0);
         long n0;
         // When the window starts on the stocking day, the stocked count and stocked mean weight
@@ -71,21 +71,21 @@ public static partial class Akd
         var kazanc = b1 - b0 + hasatKg + cikisKg - girisKg;
         // The day count is at least 1, so SGR and feeding rate never divide by zero for a one-day
         // window.
-        var gun = System.Math.Max(Tr.GunFarki(bas, bit), 1);
+        var gun = Math.Max(Tr.GunFarki(bas, bit), 1);
         // The survival base is the opening count plus the merged-in count. Fish that were
         // harvested or moved out count as survivors.
-        var n1pOrt = n0 + Cevir.Tam(giris["adet"]);
+        var surviTabani = n0 + Cevir.Tam(giris["adet"]);
         var bOrt = (b0 + b1) / 2.0;
 
-        var rk = new PartiAnalizi
+        return new PartiAnalizi
         {
             Bas = bas, Bit = bit, Gun = gun, N0 = n0, N1 = n1, G0 = g0, G1 = g1, B0 = b0, B1 = b1,
             YemKg = yemKg, YemTl = Cevir.Double(yem["tl"]), OnerKg = oner,
             Efcr = yemKg > 0 && kazanc > 0 ? yemKg / kazanc : null,
             Bfcr = yemKg > 0 && kazanc + oluKg > 0 ? yemKg / (kazanc + oluKg) : null,
             OluAdet = olu, OluKg = oluKg,
-            Sgr = g0 > 0 && g1 > 0 ? (System.Math.Log(g1) - System.Math.Log(g0)) / gun * 100 : null,
-            Surv = n1pOrt > 0 ? (n1 + Cevir.Tam(hasat["adet"]) + Cevir.Tam(cikis["adet"])) / (double)n1pOrt * 100 : null,
+            Sgr = g0 > 0 && g1 > 0 ? (Math.Log(g1) - Math.Log(g0)) / gun * 100 : null,
+            Surv = surviTabani > 0 ? (n1 + Cevir.Tam(hasat["adet"]) + Cevir.Tam(cikis["adet"])) / (double)surviTabani * 100 : null,
             YemlemeOrani = bOrt > 0 ? yemKg / (bOrt * gun) * 100 : null,
             Sapma = oner > 0 ? (yemKg - oner) / oner * 100 : null,
             HasatKg = hasatKg, HasatAdet = Cevir.Tam(hasat["adet"]), SayimFarki = Cevir.Tam(hasat["fark"]),
@@ -93,7 +93,6 @@ public static partial class Akd
             GirisKg = girisKg, GirisAdet = Cevir.Tam(giris["adet"]), Kazanc = kazanc,
             Tgc = gramSonuc.Tgc, Maliyet = PartiMaliyeti(app, p),
         };
-        return rk;
     }
 
     /// <summary>Yem – FCR karşılaştırması: yem malzemesi bazında gerçekleşen yem / biyokütle kazancı
@@ -108,10 +107,10 @@ public static partial class Akd
         var stat = new Dictionary<long, (double Kg, double Tl, double Yuk, HashSet<long> Parti)>();
         foreach (var p in db.Satirlar(sql, [.. prm]))
         {
-            var caplar = Capalar(app, p);
-            for (var i = 1; i < caplar.Count; i++)
+            var capalar = Capalar(app, p);
+            for (var i = 1; i < capalar.Count; i++)
             {
-                var a = caplar[i - 1]; var b = caplar[i];
+                var a = capalar[i - 1]; var b = capalar[i];
                 // Anchor pairs that are not strictly increasing in date are skipped, because their
                 // feed window would be empty or reversed.
                 if (string.CompareOrdinal(b.Tarih, a.Tarih) <= 0) continue;
@@ -181,10 +180,10 @@ public static partial class Akd
         var ids = new List<object?> { Id(p["id"]) };
         ids.AddRange(ust.Select(z => (object?)z.Id));
         var ph = string.Join(",", ids.Select(_ => "?"));
-        var loplar = db.Satirlar("SELECT l.`lot_no`, l.`skt`, m.`ad` AS malzeme, MIN(g.`tarih`) AS ilk, MAX(g.`tarih`) AS son, SUM(k.`verilen_kg`) AS kg FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` JOIN `malzeme_lot` l ON l.`id` = k.`yem_lot_id` JOIN `malzeme` m ON m.`id` = l.`malzeme_id` WHERE k.`balik_parti_id` IN (" + ph + ") GROUP BY l.`lot_no`, l.`skt`, m.`ad` ORDER BY MIN(g.`tarih`)", [.. ids]);
+        var lotlar = db.Satirlar("SELECT l.`lot_no`, l.`skt`, m.`ad` AS malzeme, MIN(g.`tarih`) AS ilk, MAX(g.`tarih`) AS son, SUM(k.`verilen_kg`) AS kg FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` JOIN `malzeme_lot` l ON l.`id` = k.`yem_lot_id` JOIN `malzeme` m ON m.`id` = l.`malzeme_id` WHERE k.`balik_parti_id` IN (" + ph + ") GROUP BY l.`lot_no`, l.`skt`, m.`ad` ORDER BY MIN(g.`tarih`)", [.. ids]);
         var tedaviler = db.Satirlar("SELECT * FROM `tedavi` WHERE `balik_parti_id` IN (" + ph + ") ORDER BY `baslangic`", [.. ids]);
         var hasatlar = db.Satirlar("SELECT * FROM `hasat` WHERE `balik_parti_id` = ? ORDER BY `hasat_tarihi`", Id(p["id"]));
-        return new Izlenebilirlik(ust, birlestirilen, alt, loplar, tedaviler, hasatlar);
+        return new Izlenebilirlik(ust, birlestirilen, alt, lotlar, tedaviler, hasatlar);
     }
     /// <summary>Tesis bölümlerini hedef seçimi için listeler.</summary>
     public static List<(long Id, string Etiket)> TesisSecenekleri(Uygulama app) =>
@@ -270,11 +269,11 @@ public static partial class Akd
         var hacim = F(hedef["hacim_m3"]);
         // Density is null when the unit volume is unknown, and in that case the maximum-density
         // warning is skipped.
-        double? yonveri = hacim > 0 ? R((eskiKg + kgHesap) / hacim, 1) : null;
-        k["hedef_yogunluk"] = yonveri;
+        double? yogunluk = hacim > 0 ? R((eskiKg + kgHesap) / hacim, 1) : null;
+        k["hedef_yogunluk"] = yogunluk;
         var max = F(hedef["max_yogunluk_kg_m3"]);
-        if (max > 0 && yonveri is { } y && y > max)
-            app.Bildir("uyari", hedef.Metin("kod") + " ünitesinde tahmini yoğunluk " + Tr.SayiKisa(yonveri, 1) + " kg/m³; azami " + Tr.SayiKisa(max, 1) + " kg/m³ aşılıyor.");
+        if (max > 0 && yogunluk is { } y && y > max)
+            app.Bildir("uyari", hedef.Metin("kod") + " ünitesinde tahmini yoğunluk " + Tr.SayiKisa(yogunluk, 1) + " kg/m³; azami " + Tr.SayiKisa(max, 1) + " kg/m³ aşılıyor.");
         var onBiyo = adet * F(k["kaynak_ort_g_once"]) / 1000.0;
         // This is the percentage difference between the entered weight and the source's estimate
         // at the time of transfer, and it is null when there is no estimate.

@@ -106,8 +106,8 @@ public static partial class Akd
         if (Hafiza("gk_eski_" + id, null, true) is List<Kayit> oncekiler)
             foreach (var o in oncekiler)
             {
-                if (!CY.Veri.Cevir.Bos(o["balik_parti_id"])) pids.Add(CY.Veri.Cevir.Tam(o["balik_parti_id"]));
-                if (!CY.Veri.Cevir.Bos(o["yem_malzeme_id"])) yids.Add(CY.Veri.Cevir.Tam(o["yem_malzeme_id"]));
+                if (!Cevir.Bos(o["balik_parti_id"])) pids.Add(Cevir.Tam(o["balik_parti_id"]));
+                if (!Cevir.Bos(o["yem_malzeme_id"])) yids.Add(Cevir.Tam(o["yem_malzeme_id"]));
             }
 
         var toplam = 0.0;
@@ -115,7 +115,7 @@ public static partial class Akd
         foreach (var kl in app.Db.Satirlar(
                      "SELECT * FROM `gunluk_kalem` WHERE `gunluk_kayit_id` = ? ORDER BY `id`", id))
         {
-            var uid = CY.Veri.Cevir.Tam(kl["unite_id"]);
+            var uid = Cevir.Tam(kl["unite_id"]);
             var parti = uid != 0 ? UnitePartisi(app, uid, tarih) : null;
             var guncelle = new Kayit { ["tarih"] = tarih, ["balik_parti_id"] = parti?.Id };
             var verilen = F(kl["verilen_kg"]);
@@ -124,7 +124,7 @@ public static partial class Akd
             {
                 // The line's own feed overrides the party's default feed; zero is passed as null
                 // so the suggestion can choose its own fallback.
-                var yemId = CY.Veri.Cevir.Bos(kl["yem_malzeme_id"]) ? CY.Veri.Cevir.Tam(parti["yem_malzeme_id"]) : CY.Veri.Cevir.Tam(kl["yem_malzeme_id"]);
+                var yemId = Cevir.Bos(kl["yem_malzeme_id"]) ? Cevir.Tam(parti["yem_malzeme_id"]) : Cevir.Tam(kl["yem_malzeme_id"]);
                 var oneri = OnerilenYem(app, parti, yemId == 0 ? null : yemId,
                     N(kl["sicaklik"]) ?? N(k["giris_suyu_sicaklik"]), MinOksijen(kl["oksijen_sabah"], kl["oksijen_aksam"]),
                     app.Db.Deger("SELECT k.`istah` FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` WHERE k.`unite_id` = ? AND g.`tarih` = ? LIMIT 1", uid, dun) as string,
@@ -144,13 +144,13 @@ public static partial class Akd
                 girilen.Add(uid);
             }
 
-            if (verilen > 0 && !CY.Veri.Cevir.Bos(kl["yem_malzeme_id"]))
+            if (verilen > 0 && !Cevir.Bos(kl["yem_malzeme_id"]))
             {
-                var mid = CY.Veri.Cevir.Tam(kl["yem_malzeme_id"]);
-                var lot = !CY.Veri.Cevir.Bos(kl["yem_lot_id"]) ? Satir(app, "malzeme_lot", kl["yem_lot_id"]) : null;
+                var mid = Cevir.Tam(kl["yem_malzeme_id"]);
+                var lot = !Cevir.Bos(kl["yem_lot_id"]) ? Satir(app, "malzeme_lot", kl["yem_lot_id"]) : null;
                 // A chosen lot is ignored when it belongs to a different material, and the oldest
                 // available lot is used instead.
-                if (lot is null || CY.Veri.Cevir.Tam(lot["malzeme_id"]) != mid)
+                if (lot is null || Cevir.Tam(lot["malzeme_id"]) != mid)
                     lot = FifoLot(app, mid);
                 var fiyat = F(lot?["birim_fiyat"]);
                 // When the lot has no unit price, the material's last purchase price is used, so
@@ -170,7 +170,7 @@ public static partial class Akd
 
         // Counts occupied units on this date that got no line with an active party, i.e. units
         // still missing from the log.
-        var eksik = TesisDoluUniteler(app, tesisId, tarih).Count(x => !girilen.Contains(x.Item1.Id));
+        var eksik = TesisDoluUniteler(app, tesisId, tarih).Count(x => !girilen.Contains(x.Unite.Id));
         app.Db.Guncelle("gunluk_kayit",
             new Kayit { ["toplam_onerilen_kg"] = R(toplam, 1), ["eksik_unite"] = eksik }, id);
         // Refreshes run after all lines are written so stock and party totals see the final costs
@@ -195,8 +195,8 @@ public static partial class Akd
         if (Hafiza("gk_sil_" + k.Id, null, true) is List<Kayit> eskiler)
             foreach (var o in eskiler)
             {
-                if (!CY.Veri.Cevir.Bos(o["balik_parti_id"])) pids.Add(CY.Veri.Cevir.Tam(o["balik_parti_id"]));
-                if (!CY.Veri.Cevir.Bos(o["yem_malzeme_id"])) yids.Add(CY.Veri.Cevir.Tam(o["yem_malzeme_id"]));
+                if (!Cevir.Bos(o["balik_parti_id"])) pids.Add(Cevir.Tam(o["balik_parti_id"]));
+                if (!Cevir.Bos(o["yem_malzeme_id"])) yids.Add(Cevir.Tam(o["yem_malzeme_id"]));
             }
         foreach (var mid in yids) StokYenileIste(app, mid);
         foreach (var pid in pids) PartiYenileIste(app, pid);
@@ -209,7 +209,7 @@ public static partial class Akd
         Dictionary<long, Kayit> kalemMap = new();
         if (k is not null)
             foreach (var kl in app.Db.Satirlar("SELECT * FROM `gunluk_kalem` WHERE `gunluk_kayit_id` = ?", k.Id))
-                kalemMap[CY.Veri.Cevir.Tam(kl["unite_id"])] = kl;
+                kalemMap[Cevir.Tam(kl["unite_id"])] = kl;
         var dun = Tr.TarihEkle(tarih, -1, "day");
         var satirlar = new List<SahaSatiri>();
         foreach (var (u, p) in TesisDoluUniteler(app, tesisId, tarih))
@@ -218,9 +218,9 @@ public static partial class Akd
             var dunKl = app.Db.Satir("SELECT k.* FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` WHERE k.`unite_id` = ? AND g.`tarih` = ? LIMIT 1", u.Id, dun);
             // Feed choice falls back from today's line, to the party default, to yesterday's line
             // for the same unit.
-            var mid = CY.Veri.Cevir.Tam(onceki?["yem_malzeme_id"]);
-            if (mid == 0) mid = CY.Veri.Cevir.Tam(p["yem_malzeme_id"]);
-            if (mid == 0) mid = CY.Veri.Cevir.Tam(dunKl?["yem_malzeme_id"]);
+            var mid = Cevir.Tam(onceki?["yem_malzeme_id"]);
+            if (mid == 0) mid = Cevir.Tam(p["yem_malzeme_id"]);
+            if (mid == 0) mid = Cevir.Tam(dunKl?["yem_malzeme_id"]);
             var oneri = OnerilenYem(app, p, mid == 0 ? null : mid, N(onceki?["sicaklik"]),
                 MinOksijen(onceki?["oksijen_sabah"], onceki?["oksijen_aksam"]), dunKl?.MetinVeyaNull("istah"), tarih);
             satirlar.Add(new SahaSatiri(u, p, onceki, dunKl, mid, oneri));
@@ -240,7 +240,7 @@ public static partial class Akd
         // Salinity falls back from the reading to the site value and then to 0, i.e. fresh water,
         // for saturation.
         var tuz = N(k["tuzluluk_ppt"]) ?? N(tesis?["tuzluluk_ppt"]) ?? 0;
-        k["oksijen_doygunluk"] = s.HasValue && o2.HasValue ? (object)O2Doygunluk(s.Value, o2.Value, tuz) : null;
+        k["oksijen_doygunluk"] = s.HasValue && o2.HasValue ? O2Doygunluk(s.Value, o2.Value, tuz) : null;
 
         // Oksijen alarmı: türe özel eşikler
         var turler = new List<Kayit?>();
@@ -255,14 +255,14 @@ public static partial class Akd
 
         var neden = "normal";
         var nedenler = new List<string>();
-        foreach (var tr in turler)
+        foreach (var tur in turler)
         {
-            if (tr is null) continue;
-            var esik = N(tr["o2_alarm"]);
-            var azalt = N(tr["o2_azalt_esik"]);
-            var maxS = N(tr["max_sicaklik_alarm"]);
+            if (tur is null) continue;
+            var esik = N(tur["o2_alarm"]);
+            var azalt = N(tur["o2_azalt_esik"]);
+            var maxS = N(tur["max_sicaklik_alarm"]);
             if (o2 != null && esik != null && o2 < esik)
-            { neden = "alarm"; nedenler.Add($"Oksijen {Tr.SayiKisa(o2, 1)} mg/L < {Tr.SayiKisa(esik, 1)} ({tr.Metin("ad")} alarm eşiği)"); }
+            { neden = "alarm"; nedenler.Add($"Oksijen {Tr.SayiKisa(o2, 1)} mg/L < {Tr.SayiKisa(esik, 1)} ({tur.Metin("ad")} alarm eşiği)"); }
             else if (o2 != null && azalt != null && o2 < azalt)
             { if (neden != "alarm") neden = "uyari"; nedenler.Add($"Oksijen {Tr.SayiKisa(o2, 1)} mg/L < {Tr.SayiKisa(azalt, 1)} (yem azaltma eşiği)"); }
             if (s != null && maxS != null && s > maxS)
@@ -297,7 +297,7 @@ public static partial class Akd
         var ort = adet > 0 ? net / adet : 0;
         k["toplam_adet"] = adet;
         k["toplam_net_g"] = R(net, 1);
-        k["ort_g"] = adet > 0 ? (object)R(ort, 1) : null;
+        k["ort_g"] = adet > 0 ? R(ort, 1) : null;
         k["cv_yuzde"] = null;
         double? cv = null;
         if (k.Metin("yontem") == "tek_tek" && tekTek.Count >= 2)
@@ -322,12 +322,12 @@ public static partial class Akd
         var tarih = T(k["tarih"]);
         if (tarih.Length == 0) tarih = Tr.Bugun();
 
-        var r = ModelGram(app, parti, tarih, tur, eski?.Id);
-        var capa = r.Capa;
+        var model = ModelGram(app, parti, tarih, tur, eski?.Id);
+        var capa = model.Capa;
         // All model fields are cleared first so a re-saved weighing that no longer qualifies does
         // not keep stale comparison values.
-        foreach (var a in new[] { "onceki_tarih", "onceki_ort_g", "model_tahmini_g", "donem_derece_gun", "sapma_yuzde", "gercek_tgc", "sgr", "kalibre_tgc" })
-            k[a] = null;
+        foreach (var alan in new[] { "onceki_tarih", "onceki_ort_g", "model_tahmini_g", "donem_derece_gun", "sapma_yuzde", "gercek_tgc", "sgr", "kalibre_tgc" })
+           k[alan] = null;
         // Model comparison runs only when an earlier anchor weighing exists, this sample has a
         // positive mean, and the anchor date sorts strictly before this date; tarih is compared as
         // an ordinal string, so both dates must share a sortable text format.
@@ -335,14 +335,14 @@ public static partial class Akd
         {
             k["onceki_tarih"] = capa.Tarih;
             k["onceki_ort_g"] = R(capa.G, 1);
-            k["model_tahmini_g"] = R(r.G, 1);
-            k["donem_derece_gun"] = R(r.Dg, 1);
+            k["model_tahmini_g"] = R(model.G, 1);
+            k["donem_derece_gun"] = R(model.Dg, 1);
             var gun = Tr.GunFarki(capa.Tarih, tarih);
-            double? sapma = r.G > 0 ? R((ort - r.G) / r.G * 100, 1) : null;
+            double? sapma = model.G > 0 ? R((ort - model.G) / model.G * 100, 1) : null;
             // Thermal growth coefficient from cube roots: (ort^(1/3) − capa.G^(1/3)) / degree-days
             // × 1000. Example: 100 g to 200 g over 1000 degree-days gives (5.848 − 4.642) / 1000 ×
             // 1000 ≈ 1.206.
-            double? gercekTgc = r.Dg > 0 ? R((Math.Pow(ort, 1.0 / 3) - Math.Pow(capa.G, 1.0 / 3)) / r.Dg * 1000, 3) : null;
+            double? gercekTgc = model.Dg > 0 ? R((Math.Pow(ort, 1.0 / 3) - Math.Pow(capa.G, 1.0 / 3)) / model.Dg * 1000, 3) : null;
             k["sapma_yuzde"] = sapma;
             k["gercek_tgc"] = gercekTgc;
             // Specific growth rate in percent per day, (ln ort − ln start) / days × 100; it stays
@@ -353,12 +353,12 @@ public static partial class Akd
             // model values.
             var alfa = Math.Min(Math.Max((double)app.SektorAyarOndalik("tgc_alfa", 0.6m), 0), 1);
             var tgcVarsayilan = F(tur?["varsayilan_tgc"]);
-            if (tgcVarsayilan == 0) tgcVarsayilan = r.Tgc;
+            if (tgcVarsayilan == 0) tgcVarsayilan = model.Tgc;
             // Calibration is accepted only when the measured TGC lies within 0.3 to 2.5 times the
             // species default (or the model TGC when no default is set); the stored value blends
             // the two, e.g. alfa 0.6, measured 1.2, model 1.0 gives 1.12.
             if (gercekTgc != null && gercekTgc >= 0.3 * tgcVarsayilan && gercekTgc <= 2.5 * tgcVarsayilan)
-                k["kalibre_tgc"] = R(alfa * gercekTgc.Value + (1 - alfa) * r.Tgc, 3);
+                k["kalibre_tgc"] = R(alfa * gercekTgc.Value + (1 - alfa) * model.Tgc, 3);
             else if (gercekTgc != null)
                 app.Bildir("uyari", $"Gerçek TGC ({Tr.SayiKisa(gercekTgc, 2)}) türün olağan aralığının dışında; tartım hatası olabilir, model kalibre edilmedi.");
             if (sapma != null && Math.Abs(sapma.Value) > 10)

@@ -113,7 +113,7 @@ public static partial class Akd
         // check the row before the flag.
         if (satirlar.Count == 0) return (null, false);
         Kayit enYakin = null;
-        double enKuk = double.PositiveInfinity;
+        double enKucuk = double.PositiveInfinity;
         foreach (var s in satirlar)
         {
             // A missing bound is open. The weight range starts at zero, and both ranges are closed
@@ -123,13 +123,13 @@ public static partial class Akd
             if (g >= gMin && g < gMax && t >= tMin && t < tMax) return (s, false);
             // Weight distance is relative to the nearest bound, with the divisor floored at 1 to
             // avoid dividing by zero. Temperature distance is in absolute degrees.
-            double kg = g < gMin ? (gMin - g) / Math.Max(gMin, 1) : g >= gMax ? (g - gMax) / Math.Max(gMax, 1) : 0;
-            double kt = t < tMin ? tMin - t : t >= tMax ? t - tMax : 0;
+            double uzakG = g < gMin ? (gMin - g) / Math.Max(gMin, 1) : g >= gMax ? (g - gMax) / Math.Max(gMax, 1) : 0;
+            double uzakT = t < tMin ? tMin - t : t >= tMax ? t - tMax : 0;
             // Weight distance weighs ten times as much. Example: being 10 % over the top weight
             // costs 1.0, the same as 1 °C outside the range.
-            double kuk = kg * 10 + kt;
+            double uzaklik = uzakG * 10 + uzakT;
             // A strict less-than means that on a tie the first row in query order wins.
-            if (kuk < enKuk) { enKuk = kuk; enYakin = s; }
+            if (uzaklik < enKucuk) { enKucuk = uzaklik; enYakin = s; }
         }
         return (enYakin, true);
     }
@@ -176,8 +176,8 @@ public static partial class Akd
         if (t is null || o2 is null)
         {
             var so = SonOlcum(app, Id(p["unite_id"]), Id(p["tesis_id"]), tarih);
-            t ??= so.Item1;
-            o2 ??= so.Item2;
+            t ??= so.Sicaklik;
+            o2 ??= so.Oksijen;
         }
         if (t is null)
         {
@@ -202,13 +202,13 @@ public static partial class Akd
         o.Granul = N(s["granul_mm"]);
         // Granule sizes differing by more than 0.05 mm count as a mismatch; when the feed has no
         // size recorded there is no warning.
-        if (o.Granul is not null && N(yem["granul_mm"]) is double genul && Math.Abs(o.Granul.Value - genul) > 0.05)
+        if (o.Granul is not null && N(yem["granul_mm"]) is double yemGranul && Math.Abs(o.Granul.Value - yemGranul) > 0.05)
             o.Uyarilar.Add("Granül boyu uygun değil; önerilen " + Tr.SayiKisa(o.Granul, 1) + " mm.");
         double carpan = 1;
-        double? durd = N(tur?["o2_durdur_esik"]), azalt = N(tur?["o2_azalt_esik"]), maxT = N(tur?["max_yem_sicaklik"]), minT = N(tur?["min_buyume_sicaklik"]);
+        double? durdur = N(tur?["o2_durdur_esik"]), azalt = N(tur?["o2_azalt_esik"]), maxT = N(tur?["max_yem_sicaklik"]), minT = N(tur?["min_buyume_sicaklik"]);
         // Açlık kilidi diğer kilitlerden önce: açken su sıcaksa asıl hâli açlık kilidi — 'sıcaklık' sebebi yanlış yön gösterirdi.
         if (AclikDonemi(p, tur, tarih)) { carpan = 0; o.Kilit = "aclik"; o.Notlar.Add("Aç bırakma (planlı hasat " + Tr.TarihBicim(p["planli_hasat_tarihi"]) + ")"); }
-        else if (o2 is not null && durd is not null && o2 < durd) { carpan = 0; o.Kilit = "oksijen"; o.Notlar.Add("Oksijen " + Tr.SayiKisa(o2, 1) + " mg/L: yemleme durdurulmalı"); }
+        else if (o2 is not null && durdur is not null && o2 < durdur) { carpan = 0; o.Kilit = "oksijen"; o.Notlar.Add("Oksijen " + Tr.SayiKisa(o2, 1) + " mg/L: yemleme durdurulmalı"); }
         else if (maxT is not null && t > maxT) { carpan = 0; o.Kilit = "sicaklik"; o.Notlar.Add("Su " + Tr.SayiKisa(t, 1) + " °C: yemleme durdurulmalı"); }
         else
         {
@@ -259,11 +259,11 @@ public static partial class Akd
         d.Sorgu("UPDATE `malzeme_lot` SET `kullanilan_miktar` = `miktar`, `kalan_miktar` = 0, `lot_durum` = 'cikis' WHERE `malzeme_id` = ? AND `hareket_turu` IN (" + CikisIn + ")", malzemeId);
         double stok = toplam - cikis;
         // Son 14 günün ortalama günlük yem tüketimi
-        double gun = Cevir.Double(d.Deger("SELECT COALESCE(SUM(k.`verilen_kg`), 0) FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` WHERE k.`yem_malzeme_id` = ? AND g.`tarih` > ?", malzemeId, Tr.TarihEkle(bugun, -14, "day"))) / 14.0;
+        double gunlukTuketim = Cevir.Double(d.Deger("SELECT COALESCE(SUM(k.`verilen_kg`), 0) FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` WHERE k.`yem_malzeme_id` = ? AND g.`tarih` > ?", malzemeId, Tr.TarihEkle(bugun, -14, "day"))) / 14.0;
         object fiyat = d.Deger("SELECT `birim_fiyat` FROM `malzeme_lot` WHERE `malzeme_id` = ? AND `hareket_turu` = 'alis' AND `birim_fiyat` > 0 ORDER BY `tarih` DESC, `id` DESC LIMIT 1", malzemeId);
         // Days of stock are floored from non-negative stock. Example: 1000 kg at 70 kg/day gives
         // 14 days. With no consumption it stays null.
-        var guncel = new Kayit { ["mevcut_stok"] = R(stok, 2), ["gunluk_tuketim"] = R(gun, 2), ["gun_yeter"] = gun > 0 ? (long)Math.Floor(Math.Max(stok, 0) / gun) : null };
+        var guncel = new Kayit { ["mevcut_stok"] = R(stok, 2), ["gunluk_tuketim"] = R(gunlukTuketim, 2), ["gun_yeter"] = gunlukTuketim > 0 ? (long)Math.Floor(Math.Max(stok, 0) / gunlukTuketim) : null };
         if (Cevir.SayisalMi(fiyat)) guncel["son_alis_fiyati"] = Cevir.Double(fiyat);
         d.Guncelle("malzeme", guncel, malzemeId);
     }
@@ -311,18 +311,18 @@ public static partial class Akd
             var goruldu = new HashSet<long>();
             for (int i = 0; i < kalemler.Count; i++)
             {
-                var k2 = kalemler[i];
-                var unite = Satir(app, "unite", k2["unite_id"]);
+                var kalem = kalemler[i];
+                var unite = Satir(app, "unite", kalem["unite_id"]);
                 // A row with an unknown unit is skipped and is not counted in the duplicate check.
                 if (unite is null) continue;
                 string baglam = (i + 1) + ". satır (" + unite.Metin("kod") + ")";
                 if (tesis is not null && Cevir.Tam(unite["tesis_id"]) != tesis.Id) throw new Hata(baglam + ": ünite bu tesise ait değil.");
                 if (!goruldu.Add(unite.Id)) throw new Hata(baglam + ": aynı ünite kayıtta iki kez yer alıyor.");
                 var pk = UnitePartisi(app, unite.Id, tarih) ?? throw new Hata(baglam + ": " + Tr.TarihBicim(tarih) + " tarihinde ünitede balık partisi yok.");
-                var ym = Satir(app, "malzeme", k2["yem_malzeme_id"]);
+                var ym = Satir(app, "malzeme", kalem["yem_malzeme_id"]);
                 // A feed with no species set suits every species.
                 if (ym is not null && !Cevir.Bos(ym["balik_turu_id"]) && Cevir.Tam(ym["balik_turu_id"]) != Cevir.Tam(pk["balik_turu_id"])) throw new Hata(baglam + ": " + ym.Metin("ad") + " bu partinin türü için uygun değil.");
-                if (F(k2["verilen_kg"]) > 0 && ym is null) throw new Hata(baglam + ": verilen yem için yem cinsini seçin.");
+                if (F(kalem["verilen_kg"]) > 0 && ym is null) throw new Hata(baglam + ": verilen yem için yem cinsini seçin.");
             }
         }
         // The old record's batch–feed pairs are kept so that batches and stock left out of the

@@ -39,7 +39,7 @@ public static partial class Akd
         return new SevkTutarlari(kdv, kom, rus, stp, kes, R(ara + kdv - kes, 2));
     }
 
-    public static Kayit SevkOnce(Kayit k, Kayit eski, Uygulama app, System.Collections.Generic.List<Kayit> kalemler)
+    public static Kayit SevkOnce(Kayit k, Kayit eski, Uygulama app, List<Kayit> kalemler)
     {
         var cari = Satir(app, "cari", k["cari_id"]);
         var tur = k.Metin("satis_turu");
@@ -55,15 +55,15 @@ public static partial class Akd
         }
         if (k.Metin("fatura_turu") == "e_mustahsil" && k["stopaj_yuzde"] == null) k["stopaj_yuzde"] = (double)app.SektorAyarOndalik("mustahsil_stopaj", 2m);
         // HKS: zorunluluk ayarı açık ve satış türü künyeli ise künye numarası girilene kadar bekliyor
-        bool kunyeyeMecburMu = app.SektorAyarBool("hks_zorunlu", false) && System.Linq.Enumerable.Contains(KunyeTurleri, tur);
+        bool kunyeyeMecburMu = app.SektorAyarBool("hks_zorunlu", false) && KunyeTurleri.Contains(tur);
         var kunyeDurum = k.Metin("kunye_no").Length > 0 ? "girildi" : (kunyeyeMecburMu ? "bekliyor" : "gerekmez");
         k["kunye_durum"] = kunyeDurum;
         // Delivery can't be marked while a required tag number is still waiting.
         if (k.Metin("durum") == "teslim_edildi" && kunyeDurum == "bekliyor")
             throw new Hata("HKS künye numarası girilmeden sevkiyat \"Teslim edildi\" yapılamaz. Künyeyi Hal Kayıt Sistemi'nde oluşturup numarasını yazın.");
-        var liste = kalemler ?? (eski != null ? app.Kalemler("sevkiyat", eski.Id) : new System.Collections.Generic.List<Kayit>());
+        var liste = kalemler ?? (eski != null ? app.Kalemler("sevkiyat", eski.Id) : new List<Kayit>());
         // lot bazında yazılan kg toplamı ve birim fiyatı girilmemiş satır sayısı
-        var hasatKg = new System.Collections.Generic.Dictionary<long, double>();
+        var hasatKg = new Dictionary<long, double>();
         int fiyatsizSatir = 0;
         foreach (var kl in liste)
         {
@@ -77,8 +77,8 @@ public static partial class Akd
                 // Kg already shipped from this lot on other non-cancelled shipments. The shipment
                 // being edited is excluded by its id (0 for a new one), so its old rows are not
                 // counted twice.
-                var bu = Cevir.Double(app.Db.Deger("SELECT COALESCE(SUM(sk.`kg`), 0) FROM `sevkiyat_kalem` sk JOIN `sevkiyat` s ON s.`id` = sk.`sevkiyat_id` WHERE sk.`hasat_id` = ? AND s.`durum` <> 'iptal' AND sk.`sevkiyat_id` <> ?", hid, eski?.Id ?? 0));
-                var kalan = F(lot["toplam_kg"]) - bu;
+                var sevkEdilen = Cevir.Double(app.Db.Deger("SELECT COALESCE(SUM(sk.`kg`), 0) FROM `sevkiyat_kalem` sk JOIN `sevkiyat` s ON s.`id` = sk.`sevkiyat_id` WHERE sk.`hasat_id` = ? AND s.`durum` <> 'iptal' AND sk.`sevkiyat_id` <> ?", hid, eski?.Id ?? 0));
+                var kalan = F(lot["toplam_kg"]) - sevkEdilen;
                 // A 0.05 kg tolerance absorbs rounding in the stored kg values.
                 if (secilen > kalan + 0.05) throw new Hata($"{lot.Metin("lot_no")} lotunda kalan {Tr.SayiBicim(kalan, 1)} kg; bu sevkiyatta {Tr.SayiBicim(secilen, 1)} kg yazıldı.");
                 // The disease and withdrawal lock only applies to live-fish sales.
@@ -113,7 +113,7 @@ public static partial class Akd
     public static void SevkSonra(Kayit k, Kayit eski, Uygulama app)
     {
         var id = k.Id;
-        var etkilenen = Hafiza("sv_eski_" + id, null, true) is System.Collections.Generic.List<long> l0 ? new System.Collections.Generic.List<long>(l0) : new System.Collections.Generic.List<long>();
+        var etkilenen = Hafiza("sv_eski_" + id, null, true) is List<long> l0 ? new List<long>(l0) : new List<long>();
         double brut = 0;
         foreach (var kl in app.Db.Satirlar("SELECT * FROM `sevkiyat_kalem` WHERE `sevkiyat_id` = ?", id))
         {
@@ -125,7 +125,7 @@ public static partial class Akd
         foreach (var h in etkilenen.Distinct()) HasatLotYenile(app, h);
         // The estimated amount is only kept for pending-price shipments. For fixed-price ones it
         // is cleared.
-        app.Db.Guncelle("sevkiyat", new Kayit { ["tahmini_tutar"] = k.Metin("fiyat_durum") == "hal_bekliyor" ? (object)SevkTutarlar(k, brut).Net : null }, id);
+        app.Db.Guncelle("sevkiyat", new Kayit { ["tahmini_tutar"] = k.Metin("fiyat_durum") == "hal_bekliyor" ? SevkTutarlar(k, brut).Net : null }, id);
         SevkOdemeYenile(app, id);
     }
 
@@ -133,7 +133,7 @@ public static partial class Akd
 
     public static void SevkSilSonra(Kayit k, Uygulama app)
     {
-        if (Hafiza("sv_sil_" + k.Id, null, true) is System.Collections.Generic.List<long> idler) foreach (var h in idler) HasatLotYenile(app, h);
+        if (Hafiza("sv_sil_" + k.Id, null, true) is List<long> idler) foreach (var h in idler) HasatLotYenile(app, h);
     }
 
     /// <summary>Sevkiyata bağlı finans_hareket tahsilatlarından tahsil_edilen/kalan_alacak/odeme_durum değerlerini günceller.</summary>
@@ -149,7 +149,7 @@ public static partial class Akd
         // collected 829.995 gives closed.
         var durum = tahsil <= 0 ? "acik" : (tahsil + 0.01 >= toplam ? "kapandi" : "kismi");
         // Remaining receivable never goes below zero when collections exceed the total.
-        db.Guncelle("sevkiyat", new Kayit { ["tahsil_edilen"] = R(tahsil, 2), ["kalan_alacak"] = R(System.Math.Max(toplam - tahsil, 0), 2), ["odeme_durum"] = durum }, s.Id);
+        db.Guncelle("sevkiyat", new Kayit { ["tahsil_edilen"] = R(tahsil, 2), ["kalan_alacak"] = R(Math.Max(toplam - tahsil, 0), 2), ["odeme_durum"] = durum }, s.Id);
     }
 
     /// <summary>Cari bakiyesi: kesin fiyatlı sevkiyat net + fiyat bekleyen sevkiyat tahmini − tahsilat + ödeme − veresiye gider
@@ -202,11 +202,11 @@ public static partial class Akd
     // lot
     // ====================================================================
     /// <summary>Parti + soyu: üst partiler ve "birlestir" transferiyle katılan kaynak partiler — döngü korumalı, en fazla 40 adım.</summary>
-    public static System.Collections.Generic.List<(long Id, string Ust)> PartiSoy(Uygulama app, Kayit p)
+    public static List<(long Id, string Ust)> PartiSoy(Uygulama app, Kayit p)
     {
-        var sonuc = new System.Collections.Generic.List<(long, string)>();
-        var gorulen = new System.Collections.Generic.HashSet<long>();
-        var kuyruk = new System.Collections.Generic.Queue<(Kayit, string)>();
+        var sonuc = new List<(long, string)>();
+        var gorulen = new HashSet<long>();
+        var kuyruk = new Queue<(Kayit, string)>();
         kuyruk.Enqueue((p, null));
         int n = 0;
         // The 40-step cap counts every dequeue, including ones skipped as already seen, so a very
@@ -221,17 +221,17 @@ public static partial class Akd
                 if (!gorulen.Add(cid)) continue;
                 sonuc.Add((cid, ust));
             }
-            var up = Satir(app, "balik_parti", c["ust_parti_id"]);
+            var ustParti = Satir(app, "balik_parti", c["ust_parti_id"]);
             // The date passed to a parent is the earlier of the child's cutoff and its own
             // stocking date, so a parent's treatments are only counted if they started before the
             // fish split off. An empty stocking date keeps the child's cutoff.
-            if (up != null) { var st = T(c["stoklama_tarihi"]); kuyruk.Enqueue((up, ust != null && (st.Length == 0 || string.CompareOrdinal(ust, st) < 0) ? ust : st.Length > 0 ? st : ust)); }
+            if (ustParti != null) { var st = T(c["stoklama_tarihi"]); kuyruk.Enqueue((ustParti, ust != null && (st.Length == 0 || string.CompareOrdinal(ust, st) < 0) ? ust : st.Length > 0 ? st : ust)); }
             if (cid > 0) foreach (var kl in app.Db.Satirlar("SELECT `kaynak_parti_id`, `tarih` FROM `transfer` WHERE `hedef_parti_id` = ? AND `hedef_islem` = 'birlestir'", cid))
                 {
-                    var kp2 = Satir(app, "balik_parti", kl["kaynak_parti_id"]);
+                    var kaynak = Satir(app, "balik_parti", kl["kaynak_parti_id"]);
                     // A merged-in source batch gets the earlier of the current cutoff and the
                     // transfer date as its cutoff.
-                    if (kp2 != null) { var trh = T(kl["tarih"]); kuyruk.Enqueue((kp2, ust != null && string.CompareOrdinal(ust, trh) < 0 ? ust : trh)); }
+                    if (kaynak != null) { var trh = T(kl["tarih"]); kuyruk.Enqueue((kaynak, ust != null && string.CompareOrdinal(ust, trh) < 0 ? ust : trh)); }
                 }
         }
         return sonuc;
@@ -239,8 +239,8 @@ public static partial class Akd
     /// <summary>Tedavinin ilaç arınma durumu: bitişten sonraki günlerin sıcaklık serisinden derece-gün toplanır; tedavi sürüyorsa son 7 günün ortalama sıcaklığıyla tahmini bitiş hesaplanır.</summary>
     public static ArinmaDurumu TedaviArinma(Uygulama app, Kayit t, Kayit p = null)
     {
-        var der = F(t["arinma_derece_gun"]); var minG = (int)F(t["arinma_gun_min"]);
-        var d = new ArinmaDurumu { Var = der > 0 || minG > 0, Hedef = der };
+        var hedefDg = F(t["arinma_derece_gun"]); var minG = (int)F(t["arinma_gun_min"]);
+        var d = new ArinmaDurumu { Var = hedefDg > 0 || minG > 0, Hedef = hedefDg };
         if (!d.Var) return d;
         var bugun = Tr.Bugun(); var bit = T(t["bitis"]);
         p ??= Satir(app, "balik_parti", t["balik_parti_id"]);
@@ -251,32 +251,32 @@ public static partial class Akd
             var seri = SicaklikSerisi(app, tesis, unite, Tr.TarihEkle(bugun, -6), bugun, true);
             // The average is floored at 1 degree. This keeps zero, negative or missing readings
             // from dividing by zero or pushing the end date back.
-            var ort = System.Math.Max(System.Linq.Enumerable.Sum(seri.Values, x => x.Item1) / System.Math.Max(seri.Count, 1), 1.0);
-            d.Tamam = false; d.KalanDg = der;
+            var ort = Math.Max(seri.Values.Sum(x => x.Derece) / Math.Max(seri.Count, 1), 1.0);
+            d.Tamam = false; d.KalanDg = hedefDg;
             // Example: target 300 degree-days at an average of 12.5° gives 24 days, and the
             // minimum day count wins if it is larger.
-            d.Bitis = Tr.TarihEkle(bit.Length == 0 ? bugun : bit, System.Math.Max((int)System.Math.Ceiling(der / ort), minG));
+            d.Bitis = Tr.TarihEkle(bit.Length == 0 ? bugun : bit, Math.Max((int)Math.Ceiling(hedefDg / ort), minG));
             return d;
         }
-        var seri2 = SicaklikSerisi(app, tesis, unite, Tr.TarihEkle(bit, 1), bugun, true);
+        var bitistenSonra = SicaklikSerisi(app, tesis, unite, Tr.TarihEkle(bit, 1), bugun, true);
         // Days below zero add nothing to the sum.
-        var fiili = System.Linq.Enumerable.Sum(seri2.Values, x => System.Math.Max(x.Item1, 0.0));
+        var fiili = bitistenSonra.Values.Sum(x => Math.Max(x.Derece, 0.0));
         d.Dg = fiili;
         // Both the degree-day target and the minimum days since treatment end must be met.
-        d.Tamam = fiili >= der && !(Tr.GunFarki(bit, bugun) < minG);
+        d.Tamam = fiili >= hedefDg && !(Tr.GunFarki(bit, bugun) < minG);
         // veteriner onayı modu (sektor_ayar arinma_veteriner_onayi): arınma süresi dolsa bile arinma_onaylayan boşsa tamamlanmış sayılmaz
         if (d.Tamam && app.SektorAyarBool("arinma_veteriner_onayi", false) && Cevir.Bos(t["arinma_onaylayan"])) { d.Tamam = false; d.OnayBekliyor = true; }
         if (!d.Tamam)
         {
             // tahmini bitiş son 7 günün ortalama derece-günüyle hesaplanır
-            var son = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Skip(seri2.Values, System.Math.Max(seri2.Count - 7, 0)));
-            var ortg = System.Math.Max(son.Count > 0 ? System.Linq.Enumerable.Sum(son, x => x.Item1) / son.Count : 1.0, 1.0);
-            d.KalanDg = System.Math.Max(der - fiili, 0);
-            var myBugun = Tr.TarihEkle(bugun, (int)System.Math.Ceiling(d.KalanDg / ortg));
-            var myMin = Tr.TarihEkle(bit, minG);
+            var son = bitistenSonra.Values.Skip(Math.Max(bitistenSonra.Count - 7, 0)).ToList();
+            var sonOrt = Math.Max(son.Count > 0 ? son.Sum(x => x.Derece) / son.Count : 1.0, 1.0);
+            d.KalanDg = Math.Max(hedefDg - fiili, 0);
+            var dgBitis = Tr.TarihEkle(bugun, (int)Math.Ceiling(d.KalanDg / sonOrt));
+            var minBitis = Tr.TarihEkle(bit, minG);
             // While waiting for vet approval, the end date is today. Otherwise it is the later of
             // the degree-day estimate and end plus minimum days.
-            d.Bitis = d.OnayBekliyor ? bugun : System.String.CompareOrdinal(myBugun, myMin) > 0 ? myBugun : myMin;
+            d.Bitis = d.OnayBekliyor ? bugun : string.CompareOrdinal(dgBitis, minBitis) > 0 ? dgBitis : minBitis;
         }
         return d;
     }
@@ -288,7 +288,7 @@ public static partial class Akd
             var ar = TedaviArinma(app, td, p);
             // Treatments with neither a degree-day target nor a minimum day count are set to "yok"
             // and leave this query.
-            app.Db.Guncelle("tedavi", new Kayit { ["arinma_toplam_dg"] = R(ar.Dg, 1), ["arinma_bitis_tahmini"] = ar.Var ? (object)ar.Bitis : null, ["arinma_durumu"] = !ar.Var ? "yok" : (ar.Tamam ? "tamamlandi" : "suruyor") }, td.Id);
+            app.Db.Guncelle("tedavi", new Kayit { ["arinma_toplam_dg"] = R(ar.Dg, 1), ["arinma_bitis_tahmini"] = ar.Var ? ar.Bitis : null, ["arinma_durumu"] = !ar.Var ? "yok" : (ar.Tamam ? "tamamlandi" : "suruyor") }, td.Id);
         }
     }
     public static KilitDurumu PartiKilit(Uygulama app, Kayit p)
@@ -296,7 +296,7 @@ public static partial class Akd
         var r = new KilitDurumu();
         foreach (var (pid, ust) in PartiSoy(app, p))
         {
-            var sql = "SELECT * FROM `tedavi` WHERE `balik_parti_id` = ?"; var ps = new System.Collections.Generic.List<object> { pid };
+            var sql = "SELECT * FROM `tedavi` WHERE `balik_parti_id` = ?"; var ps = new List<object> { pid };
             // A null or empty cutoff, which only the starting batch has, checks every treatment of
             // that batch. Ancestors only count treatments begun on or before the date their fish
             // left them.
@@ -327,9 +327,9 @@ public static partial class Akd
         return app.Db.Satir("SELECT * FROM `balik_parti` WHERE `unite_id` = ? AND `stoklama_tarihi` <= ? AND (`durum` = 'aktif' OR `kapanis_tarihi` >= ?) ORDER BY CASE WHEN `durum` = 'aktif' THEN 0 ELSE 1 END, `stoklama_tarihi` DESC, `id` DESC LIMIT 1", uniteId, tarih, tarih);
     }
     /// <summary>Bir tesisteki ünitelerden verilen tarihte dolu olanlar — (ünite, o ünitedeki parti). Ünitedeki aktif_parti_id alanından bağımsız gerçek durum.</summary>
-    public static System.Collections.Generic.List<(Kayit Unite, Kayit Parti)> TesisDoluUniteler(Uygulama app, long tesisId, string tarih)
+    public static List<(Kayit Unite, Kayit Parti)> TesisDoluUniteler(Uygulama app, long tesisId, string tarih)
     {
-        var liste = new System.Collections.Generic.List<(Kayit, Kayit)>();
+        var liste = new List<(Kayit, Kayit)>();
         foreach (var u in app.Db.Satirlar("SELECT * FROM `unite` WHERE `tesis_id` = ? ORDER BY `sira_no`, `kod`", tesisId))
         { var p = UnitePartisi(app, u.Id, tarih); if (p != null) liste.Add((u, p)); }
         return liste;

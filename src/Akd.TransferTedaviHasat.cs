@@ -9,7 +9,7 @@ public static partial class Akd
     // Transfer
     // =========================================================================
 
-    private static void TransferSonraYeniParti(CY.Veri.Kayit k, CY.Veri.Kayit kaynak, CY.Veri.Kayit hedefUnite, string tarih, CY.Veri.Uygulama app)
+    private static void TransferSonraYeniParti(Kayit k, Kayit kaynak, Kayit hedefUnite, string tarih, Uygulama app)
     {
         // The source count before the move is floored at 1 so the cost share below never divides
         // by zero. Example: source cost 5000 and 2000 fish, with 500 moved, gives a carried cost
@@ -43,7 +43,7 @@ public static partial class Akd
         satir["yavru_lot_no"] = kaynak["yavru_lot_no"];
         satir["saglik_belge_no"] = nakil.Length > 0 ? nakil : kaynak["saglik_belge_no"];
         satir["yem_malzeme_id"] = I(kaynak["yem_malzeme_id"]);
-        satir["parti_tgc"] = tgc != 0 ? (object)tgc : N(kaynak["parti_tgc"]);
+        satir["parti_tgc"] = tgc != 0 ? tgc : N(kaynak["parti_tgc"]);
         satir["hedef_hasat_g"] = I(kaynak["hedef_hasat_g"]);
         satir["durum"] = "aktif";
         satir["notlar"] = (k.MetinVeyaNull("transfer_no") ?? "Transfer") + " ile " + kaynak.Metin("parti_no")
@@ -54,7 +54,7 @@ public static partial class Akd
         app.Db.Guncelle("transfer", new Kayit { ["hedef_parti_id"] = hedefId }, k.Id);
     }
 
-    public static void TransferSonra(CY.Veri.Kayit k, CY.Veri.Kayit? eski, CY.Veri.Uygulama app)
+    public static void TransferSonra(Kayit k, Kayit? eski, Uygulama app)
     {
         var kaynak = Satir(app, "balik_parti", k["kaynak_parti_id"]);
         var hedef = Satir(app, "unite", k["hedef_unite_id"]);
@@ -86,7 +86,7 @@ public static partial class Akd
         }
     }
 
-    public static void TransferSilOnce(CY.Veri.Kayit k, CY.Veri.Uygulama app)
+    public static void TransferSilOnce(Kayit k, Uygulama app)
     {
         if (k.Metin("hedef_islem") == "yeni_parti" && !Cevir.Bos(k["hedef_parti_id"]))
         {
@@ -102,7 +102,7 @@ public static partial class Akd
             // at that batch (daily feed lines, sample weighings, harvests, treatments, onward
             // transfers or child batches) blocks the delete rather than being left without its
             // batch.
-            if (bag > 0) throw new CY.Veri.Hata("Bu transferle açılan partide sonradan kayıt var (günlük kayıt, tartım, tedavi, hasat…); transfer silinemez.");
+            if (bag > 0) throw new Hata("Bu transferle açılan partide sonradan kayıt var (günlük kayıt, tartım, tedavi, hasat…); transfer silinemez.");
             var hedef = Satir(app, "balik_parti", hedefId);
             if (hedef != null)
             {
@@ -121,7 +121,7 @@ public static partial class Akd
             app.Db.Guncelle("balik_parti", new Kayit { ["durum"] = "aktif", ["kapanis_tarihi"] = null }, kaynak.Id);
     }
 
-    public static void TransferSilSonra(CY.Veri.Kayit k, CY.Veri.Uygulama app)
+    public static void TransferSilSonra(Kayit k, Uygulama app)
     {
         var kaynak = Satir(app, "balik_parti", k["kaynak_parti_id"]);
         if (kaynak != null)
@@ -140,29 +140,29 @@ public static partial class Akd
     // =========================================================================
 
     /// <summary>Doz birimine göre ilaç miktarı (ilacın birimi kg / lt ise gramdan çevrilir).</summary>
-    public static double IlacMiktari(CY.Veri.Uygulama app, CY.Veri.Kayit t)
+    public static double IlacMiktari(Uygulama app, Kayit t)
     {
-        double biokutle = F(t["biyokutle_kg"]), doz = F(t["doz"]);
+        double biyokutle = F(t["biyokutle_kg"]), doz = F(t["doz"]);
         // A missing day count means a single day, and any value is floored at 1.
         int gun = Math.Max((int)(t["gun_sayisi"] != null ? F(t["gun_sayisi"]) : 1), 1);
         // The dose arithmetic gives grams. When the drug's stock unit is kg or litres the result
         // is divided by 1000, and a drug with no unit is treated as kg. Example: 2000 kg biomass
         // at 10 mg/kg/day for 5 days gives 100 g, which is stored as 0.1 kg.
-        double terim = (Satir(app, "malzeme", t["ilac_id"])?.MetinVeyaNull("birim") ?? "kg") is "kg" or "lt" ? 1000 : 1;
+        double bolen = (Satir(app, "malzeme", t["ilac_id"])?.MetinVeyaNull("birim") ?? "kg") is "kg" or "lt" ? 1000 : 1;
         string birim = t.Metin("doz_birimi");
         switch (birim)
         {
             case "mg_kg_balik_gun":
-                return R(biokutle * doz * gun / 1000 / terim, 3);
+                return R(biyokutle * doz * gun / 1000 / bolen, 3);
             case "g_kg_yem":
                 double oran = (double)app.SektorAyarOndalik("ilacli_yem_orani", 1m);
                 // A zero medicated-feed rate setting falls back to 1 percent, so the amount cannot
                 // silently become zero.
                 if (oran == 0) oran = 1;
-                return R(biokutle * oran / 100 * gun * doz / terim, 3);
+                return R(biyokutle * oran / 100 * gun * doz / bolen, 3);
             case "ppm_g_m3":
                 var u = Satir(app, "unite", t["unite_id"]);
-                return R(F(u?["hacim_m3"]) * doz * gun / terim, 3);
+                return R(F(u?["hacim_m3"]) * doz * gun / bolen, 3);
             case "doz_1000_balik":
                 return R(Cevir.Tam(t["adet"]) / 1000.0 * doz, 3);
             default:
@@ -170,7 +170,7 @@ public static partial class Akd
         }
     }
 
-    public static CY.Veri.Kayit TedaviOnce(CY.Veri.Kayit k, CY.Veri.Kayit? eski, CY.Veri.Uygulama app)
+    public static Kayit TedaviOnce(Kayit k, Kayit? eski, Uygulama app)
     {
         var parti = Satir(app, "balik_parti", k["balik_parti_id"]);
         if (parti != null)
@@ -191,11 +191,11 @@ public static partial class Akd
             if (k["arinma_derece_gun"] == null) k["arinma_derece_gun"] = I(ilac["arinma_derece_gun"]);
             if (k["arinma_gun_min"] == null) k["arinma_gun_min"] = I(ilac["arinma_gun_min"]);
             if (Cevir.Tam(ilac["recete_zorunlu"]) == 1 && Metin(k["recete_no"]).Length == 0)
-                throw new CY.Veri.Hata(ilac.Metin("ad") + " reçeteli bir veteriner ilacıdır: veteriner hekimin e-reçete numarasını girin.");
+                throw new Hata(ilac.Metin("ad") + " reçeteli bir veteriner ilacıdır: veteriner hekimin e-reçete numarasını girin.");
         }
         string baslangic = T(k["baslangic"]), bitis = T(k["bitis"]);
         if (baslangic.Length > 0 && bitis.Length > 0 && string.CompareOrdinal(bitis, baslangic) < 0)
-            throw new CY.Veri.Hata("Tedavi bitişi başlangıçtan önce olamaz.");
+            throw new Hata("Tedavi bitişi başlangıçtan önce olamaz.");
         // Dates are compared as text, which is only correct for fixed-width ISO dates. Both ends
         // count as days, so a treatment from the 1st to the 3rd is 3 days.
         k["gun_sayisi"] = baslangic.Length > 0 && bitis.Length > 0 ? Tr.GunFarki(baslangic, bitis) + 1 : 1;
@@ -214,9 +214,9 @@ public static partial class Akd
         if (Cevir.Tam(k["ihbar_kilidi_kaldirildi"]) == 1 && (eski == null || Cevir.Tam(eski["ihbar_kilidi_kaldirildi"]) != 1))
         {
             if (!app.Kimlik.Yonetici)
-                throw new CY.Veri.Hata("İhbar kilidini yalnızca yönetici kaldırabilir.");
+                throw new Hata("İhbar kilidini yalnızca yönetici kaldırabilir.");
             if (ihbar == 1 && Cevir.Bos(k["ihbar_tarihi"]))
-                throw new CY.Veri.Hata("İhbar kilidini kaldırmadan önce il / ilçe müdürlüğüne ihbar tarihini girin.");
+                throw new Hata("İhbar kilidini kaldırmadan önce il / ilçe müdürlüğüne ihbar tarihini girin.");
         }
         var arinma = TedaviArinma(app, k, parti);
         k["arinma_toplam_dg"] = R(arinma.Dg, 1);
@@ -227,7 +227,7 @@ public static partial class Akd
         return k;
     }
 
-    public static void TedaviSonra(CY.Veri.Kayit k, CY.Veri.Kayit? eski, CY.Veri.Uygulama app)
+    public static void TedaviSonra(Kayit k, Kayit? eski, Uygulama app)
     {
         StokYenileIste(app, k["ilac_id"]);
         if (Hafiza("td_eski_ilac_" + k.Id, null, true) is long eskiIlac && eskiIlac != 0) StokYenileIste(app, eskiIlac);
@@ -249,7 +249,7 @@ public static partial class Akd
     // Lot, hasat, kapasite
     // =========================================================================
 
-    public static double TesisUretim(CY.Veri.Uygulama app, long tesisId, string yil)
+    public static double TesisUretim(Uygulama app, long tesisId, string yil)
     {
         double uretim = Cevir.Double(app.Db.Deger(@"SELECT COALESCE(SUM(`toplam_kg`), 0) FROM `hasat`
             WHERE `tesis_id` = ? AND `hasat_tarihi` >= ? AND `hasat_tarihi` <= ?",
@@ -263,7 +263,7 @@ public static partial class Akd
     }
 
     /// <summary>Gerçekleşen ve artık-dahil üretim; belge kapasitesine göre yüzde.</summary>
-    public static KapasiteDurumu Kapasite(CY.Veri.Uygulama app, CY.Veri.Kayit t)
+    public static KapasiteDurumu Kapasite(Uygulama app, Kayit t)
     {
         string yil = Saat.Simdi.Year.ToString(Inv);
         long tesisId = Id(t["id"]);
@@ -271,7 +271,6 @@ public static partial class Akd
         double kapasite = F(t["kapasite_ton_yil"]) * 1000;
         // Artık dahil: hasadı bu yıla düşen aktif partilerin hedef ağırlıktaki biyokütlesi.
         double artik = uretim;
-        string yilEk = yil;
         foreach (var p in app.Db.Satirlar(@"SELECT p.`mevcut_adet`, p.`hedef_hasat_g`, p.`tahmini_hasat_tarihi`,
                 p.`planli_hasat_tarihi`, t.`hedef_hasat_g` AS tur_hedef
             FROM `balik_parti` p LEFT JOIN `balik_turu` t ON t.`id` = p.`balik_turu_id`
@@ -280,7 +279,7 @@ public static partial class Akd
             string h = T(Cevir.Bos(p["planli_hasat_tarihi"]) ? p["tahmini_hasat_tarihi"] : p["planli_hasat_tarihi"]);
             // The planned harvest date takes priority over the estimated one. Batches with no
             // usable year, or a different year, are skipped.
-            if (h.Length < 4 || h[..4] != yilEk) continue;
+            if (h.Length < 4 || h[..4] != yil) continue;
             double hedef = F(p["hedef_hasat_g"]);
             // A batch with no target weight uses its species' target weight. Example: 10000 fish
             // at 400 g adds 4000 kg.
@@ -292,7 +291,7 @@ public static partial class Akd
     }
 
     /// <summary>Hasattan önceki son yemleme zamanı (hasat 17:00'den önceyse aynı günün yemlemesi sayılmaz).</summary>
-    public static string? SonYemleme(CY.Veri.Uygulama app, long partiId, string zaman)
+    public static string? SonYemleme(Uygulama app, long partiId, string zaman)
     {
         string gun = T(zaman);
         string? son = app.Db.DegerMetin(@"SELECT MAX(g.`tarih`) FROM `gunluk_kalem` k
@@ -311,24 +310,24 @@ public static partial class Akd
     }
 
     /// <summary>{tesis_kodu}-{YYMMDD}-{NN}, NN o gün için sıradaki numara.</summary>
-    public static string LotNo(CY.Veri.Uygulama app, CY.Veri.Kayit? tesis, string zaman)
+    public static string LotNo(Uygulama app, Kayit? tesis, string zaman)
     {
         string kod = tesis?.MetinVeyaNull("kod") ?? "LOT";
         string onek = kod + "-" + (Cevir.Tarih(zaman) ?? Saat.Simdi).ToString("yyMMdd", Inv) + "-";
-        long enBüyük = 0;
+        long enBuyuk = 0;
         foreach (object? d in app.Db.Kolon("SELECT `lot_no` FROM `hasat` WHERE `lot_no` LIKE ?", onek + "%"))
         {
             string ek = Cevir.Metin(d);
             // The highest existing suffix for this prefix is found and incremented. Example: with
             // -01 and -03 present, the next lot is -04. Past 99 the number widens to three digits.
-            enBüyük = Math.Max(enBüyük, ek.Length > onek.Length ? Cevir.Tam(ek[onek.Length..]) : 0);
+            enBuyuk = Math.Max(enBuyuk, ek.Length > onek.Length ? Cevir.Tam(ek[onek.Length..]) : 0);
         }
-        return onek + (enBüyük + 1).ToString("00", Inv);
+        return onek + (enBuyuk + 1).ToString("00", Inv);
     }
 
     /// <summary>Hasat kalemlerinden toplamları, açlık süresini, sayım farkını ve lot numarasını hesaplar.</summary>
-    public static CY.Veri.Kayit HasatOnce(CY.Veri.Kayit k, CY.Veri.Kayit? eski, CY.Veri.Uygulama app,
-        List<CY.Veri.Kayit>? kalemler)
+    public static Kayit HasatOnce(Kayit k, Kayit? eski, Uygulama app,
+        List<Kayit>? kalemler)
     {
         var parti = Satir(app, "balik_parti", k["balik_parti_id"]);
         if (parti == null) return k;
@@ -345,16 +344,16 @@ public static partial class Akd
             // Closed-status and lock checks apply only when the harvest is new or moved to another
             // batch, so that a harvest already recorded on a now-closed batch can still be edited.
             if (KapaliDurumlar.Contains(parti.Metin("durum")))
-                throw new CY.Veri.Hata((parti.MetinVeyaNull("parti_no") ?? "Parti") + " partisi aktif değil; hasat girilemez.");
+                throw new Hata((parti.MetinVeyaNull("parti_no") ?? "Parti") + " partisi aktif değil; hasat girilemez.");
             var kilit = PartiKilit(app, parti);
             if (kilit.Tur != "yok")
             {
                 // An override needs all three: a written reason, an administrator user, and the
                 // "other" harvest method.
-                bool aşım = Metin(k["kilit_asim_gerekcesi"]).Length > 0 && app.Kimlik.Yonetici
+                bool asim = Metin(k["kilit_asim_gerekcesi"]).Length > 0 && app.Kimlik.Yonetici
                             && k.Metin("hasat_yontemi") == "diger";
-                if (!aşım)
-                    throw new CY.Veri.Hata("Hasat kilitli — " + kilit.Mesaj
+                if (!asim)
+                    throw new Hata("Hasat kilitli — " + kilit.Mesaj
                         + " Kilidi yalnızca yönetici, hasat yöntemini \"Diğer (imha / işleme dışı)\" seçip gerekçe yazarak aşabilir.");
                 k["kilit_asildi"] = 1;
                 app.Bildir("uyari", "Hasat kilidi yönetici gerekçesiyle aşıldı; işlem kaydına yazıldı.");
@@ -371,32 +370,32 @@ public static partial class Akd
             double min = F(tur?["min_aclik_saat"]);
             // On an edit of the same batch the minimum fasting time is not enforced again.
             if (min > 0 && saat < min && Metin(k["aclik_gerekcesi"]).Length == 0 && !ayniParti)
-                throw new CY.Veri.Hata("Aç bırakma süresi " + Tr.SayiKisa(saat, 1) + " saat; "
+                throw new Hata("Aç bırakma süresi " + Tr.SayiKisa(saat, 1) + " saat; "
                                        + (tur?.MetinVeyaNull("ad") ?? "bu tür") + " için en az " + Tr.SayiKisa(min, 4)
                                        + " saat olmalı. Hasadı erteleyin ya da aç bırakma gerekçesini yazın.");
         }
         // Lines passed in with the save are used first. Otherwise the stored lines of the existing
         // harvest are used, and for a new harvest there are none.
-        var iz = kalemler ?? (eski != null ? app.Kalemler("hasat", eski.Id) : new List<Kayit>());
-        double ortPres = F(parti["tahmini_ort_g"]);
+        var satirlar = kalemler ?? (eski != null ? app.Kalemler("hasat", eski.Id) : new List<Kayit>());
+        double ortG = F(parti["tahmini_ort_g"]);
         // When the batch has no average weight, 1 g is assumed, so kg-only lines become very large
         // counts instead of dividing by zero.
-        if (ortPres == 0) ortPres = 1;
+        if (ortG == 0) ortG = 1;
         double topKg = 0;
         long topAdet = 0;
-        foreach (var kg in iz)
+        foreach (var kalem in satirlar)
         {
-            double kgA = F(kg["kg"]);
-            long adetA = (long)F(kg["adet"]);
+            double kgA = F(kalem["kg"]);
+            long adetA = (long)F(kalem["adet"]);
             // A line with weight but no count gets a count estimated from the batch average.
             // Example: 50 kg at 250 g gives 200 fish.
-            if (adetA <= 0 && kgA > 0) adetA = (long)R(kgA * 1000 / ortPres, 0);
+            if (adetA <= 0 && kgA > 0) adetA = (long)R(kgA * 1000 / ortG, 0);
             topKg += kgA;
             topAdet += adetA;
         }
         k["toplam_kg"] = R(topKg, 1);
         k["toplam_adet"] = topAdet;
-        k["ort_g"] = topAdet > 0 ? (object)R(topKg * 1000 / topAdet, 1) : null;
+        k["ort_g"] = topAdet > 0 ? R(topKg * 1000 / topAdet, 1) : null;
         // On an edit of the same batch, the batch's current count already has this harvest's
         // previous count and count variance taken off, so both are added back to get the count as
         // it stood before this harvest. Without this, re-saving a full harvest would see a
@@ -412,7 +411,7 @@ public static partial class Akd
             // Only a full harvest records count variance. A variance above 3 percent either way
             // needs a reason other than none.
             if (Math.Abs(farkYuzde) > 3 && k.Metin("sayim_farki_nedeni") is "" or "yok")
-                throw new CY.Veri.Hata("Sayım farkı %" + Tr.SayiKisa(farkYuzde, 2) + " (" + Tr.SayiBicim(fark, 0) + " adet): %3'ü aşan farkta neden seçilmelidir (kaçış, predatör, sayım hatası…). Fark ölüm analizine \"açıklanamayan kayıp\" olarak girer.");
+                throw new Hata("Sayım farkı %" + Tr.SayiKisa(farkYuzde, 2) + " (" + Tr.SayiBicim(fark, 0) + " adet): %3'ü aşan farkta neden seçilmelidir (kaçış, predatör, sayım hatası…). Fark ölüm analizine \"açıklanamayan kayıp\" olarak girer.");
         }
         else
         {
@@ -420,7 +419,7 @@ public static partial class Akd
             k["sayim_farki_yuzde"] = null;
             // A partial harvest may never exceed the fish that are present.
             if (topAdet > mevcut)
-                throw new CY.Veri.Hata("Hasat adedi (" + Tr.SayiBicim(topAdet, 0) + ") partideki mevcut adedi (" + Tr.SayiBicim(mevcut, 0) + ") aşıyor. \"Tam hasat\" seçip sayım farkını kaydedin.");
+                throw new Hata("Hasat adedi (" + Tr.SayiBicim(topAdet, 0) + ") partideki mevcut adedi (" + Tr.SayiBicim(mevcut, 0) + ") aşıyor. \"Tam hasat\" seçip sayım farkını kaydedin.");
         }
         // Yıllık üretim kapasitesi (yetiştiricilik belgesindeki kapasite).
         if (tesis != null && F(tesis["kapasite_ton_yil"]) > 0)
@@ -432,7 +431,7 @@ public static partial class Akd
                                          && Cevir.Tam(eski["tesis_id"]) == tesis.Id ? F(eski["toplam_kg"]) : 0;
             double yeniOran = (TesisUretim(app, tesis.Id, yil) - eskiKg + topKg) / (F(tesis["kapasite_ton_yil"]) * 1000) * 100;
             if (yeniOran > 100 && !app.Kimlik.Yonetici)
-                throw new CY.Veri.Hata(tesis.Metin("ad") + " için yıllık üretim yetiştiricilik belgesi kapasitesini aşıyor (%" + Tr.SayiKisa(yeniOran, 1) + "); hasadı yönetici onaylamalıdır.");
+                throw new Hata(tesis.Metin("ad") + " için yıllık üretim yetiştiricilik belgesi kapasitesini aşıyor (%" + Tr.SayiKisa(yeniOran, 1) + "); hasadı yönetici onaylamalıdır.");
             double uyari = (double)app.SektorAyarOndalik("kapasite_uyari", 90m);
             if (uyari == 0) uyari = 90;
             // A zero warning setting falls back to 90 percent. Administrators pass the 100 percent
@@ -449,18 +448,18 @@ public static partial class Akd
     }
 
     /// <summary>Adedi girilmemiş kalemlere ortalamadan adet yazar; partiyi, üniteyi ve lotu günceller.</summary>
-    public static void HasatSonra(CY.Veri.Kayit k, CY.Veri.Kayit? eski, CY.Veri.Uygulama app)
+    public static void HasatSonra(Kayit k, Kayit? eski, Uygulama app)
     {
         var parti = Satir(app, "balik_parti", k["balik_parti_id"]);
         if (parti == null) return;
-        double ortPres = F(parti["tahmini_ort_g"]);
-        if (ortPres == 0) ortPres = 1;
-        foreach (var kg in app.Db.Satirlar("SELECT `id`, `adet`, `kg` FROM `hasat_kalem` WHERE `hasat_id` = ?", k.Id))
+        double ortG = F(parti["tahmini_ort_g"]);
+        if (ortG == 0) ortG = 1;
+        foreach (var kalem in app.Db.Satirlar("SELECT `id`, `adet`, `kg` FROM `hasat_kalem` WHERE `hasat_id` = ?", k.Id))
         {
-            if (Cevir.Tam(kg["adet"]) <= 0 && F(kg["kg"]) > 0)
+            if (Cevir.Tam(kalem["adet"]) <= 0 && F(kalem["kg"]) > 0)
             {
-                long a = (long)R(F(kg["kg"]) * 1000 / ortPres, 0);
-                app.Db.Guncelle("hasat_kalem", new Kayit { ["adet"] = a, ["ort_g"] = a > 0 ? (object)R(F(kg["kg"]) * 1000 / a, 1) : null }, kg.Id);
+                long adet = (long)R(F(kalem["kg"]) * 1000 / ortG, 0);
+                app.Db.Guncelle("hasat_kalem", new Kayit { ["adet"] = adet, ["ort_g"] = adet > 0 ? R(F(kalem["kg"]) * 1000 / adet, 1) : null }, kalem.Id);
             }
         }
         string tarih = T(k["hasat_tarihi"]);
@@ -479,7 +478,7 @@ public static partial class Akd
     }
 
     /// <summary>Tam hasadı silinirse / farklı partiye kaydırılırsa eski partiyi canlı duruma döndürür.</summary>
-    public static void HasatPartiAc(CY.Veri.Uygulama app, long partiId, long haricHasat)
+    public static void HasatPartiAc(Uygulama app, long partiId, long haricHasat)
     {
         var parti = Satir(app, "balik_parti", partiId);
         if (parti == null || parti.Metin("durum") != "hasat_edildi") return;
@@ -493,13 +492,13 @@ public static partial class Akd
         }
     }
 
-    public static void HasatSilSonra(CY.Veri.Kayit k, CY.Veri.Uygulama app)
+    public static void HasatSilSonra(Kayit k, Uygulama app)
     {
         HasatPartiAc(app, Cevir.Tam(k["balik_parti_id"]), k.Id);
         PartiYenile(app, Cevir.Tam(k["balik_parti_id"]), false);
     }
 
-    public static void HasatLotYenile(CY.Veri.Uygulama app, long hasatId)
+    public static void HasatLotYenile(Uygulama app, long hasatId)
     {
         var hasat = Satir(app, "hasat", hasatId);
         if (hasat == null) return;

@@ -12,7 +12,7 @@ public static partial class Akd
 
     // ============================================================ sayı / tarih
 
-    /// <summary>Sayıyı belirtilen basamağa yarıdan-uzağa yuvarlar (PHP <c>Akd::yuvarla</c> — PHP <c>round</c>ın half-up davranışı; <see cref="Math.Round(double)"/> ise banker's rounding uygular).</summary>
+    /// <summary>Sayıyı belirtilen basamağa yarıdan-uzağa yuvarlar (<see cref="Math.Round(double)"/> ise banker's rounding uygular).</summary>
     public static decimal Yuvarla(decimal x, int basamak)
         => Math.Round(x, basamak, MidpointRounding.AwayFromZero);
 
@@ -139,10 +139,10 @@ public static partial class Akd
         {
             var parca = BoyDesen.Match(satir);
             if (!parca.Success) continue;
-            var arti = Cevir.Double(parca.Groups[2].Value.Replace(',', '.'));
-            var eksi = Cevir.Double(parca.Groups[3].Value.Replace(',', '.'));
+            var alt = Cevir.Double(parca.Groups[2].Value.Replace(',', '.'));
+            var ust = Cevir.Double(parca.Groups[3].Value.Replace(',', '.'));
             // Each band is lower-inclusive and upper-exclusive; the first matching band wins.
-            if (g >= arti && g < eksi) return parca.Groups[1].Value;
+            if (g >= alt && g < ust) return parca.Groups[1].Value;
         }
         return null;
     }
@@ -197,7 +197,7 @@ public static partial class Akd
         var aylik = AylikSicaklik(tesisId > 0 ? db.Satir("SELECT `aylik_sicaklik` FROM `tesis` WHERE `id` = ?", tesisId) : null);
 
         Dictionary<string, double> birim = [], girisSu = [];
-        Dictionary<string, List<double>> tesisOlc = [], tesisOlc2 = [];
+        Dictionary<string, List<double>> birimOlc = [], tesisGenel = [];
         if (uniteId is > 0)
             foreach (var s in db.Satirlar("SELECT g.`tarih` AS t, k.`sicaklik` AS s FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` WHERE k.`unite_id` = ? AND k.`sicaklik` IS NOT NULL AND g.`tarih` >= ? AND g.`tarih` <= ?", uniteId, bas, bit))
                 birim[T(s["t"])] = Cevir.Double(s["s"]);
@@ -214,10 +214,10 @@ public static partial class Akd
                 // facility average is still available.
                 if (uniteId is > 0 && Cevir.Tam(s["u"]) == uniteId)
                 {
-                    if (!tesisOlc.TryGetValue(gun, out var birikim)) tesisOlc[gun] = birikim = [];
+                    if (!birimOlc.TryGetValue(gun, out var birikim)) birimOlc[gun] = birikim = [];
                     birikim.Add(derece);
                 }
-                if (!tesisOlc2.TryGetValue(gun, out var butunu)) tesisOlc2[gun] = butunu = [];
+                if (!tesisGenel.TryGetValue(gun, out var butunu)) tesisGenel[gun] = butunu = [];
                 butunu.Add(derece);
             }
             foreach (var s in db.Satirlar("SELECT `tarih` AS t, `giris_suyu_sicaklik` AS s FROM `gunluk_kayit` WHERE `tesis_id` = ? AND `giris_suyu_sicaklik` IS NOT NULL AND `tarih` >= ? AND `tarih` <= ?", tesisId, bas, bit))
@@ -229,9 +229,9 @@ public static partial class Akd
         foreach (var gun in Gunler(bas, bit))
         {
             if (birim.TryGetValue(gun, out var birimSicaklik)) seri[gun] = (birimSicaklik, false);
-            else if (tesisOlc.TryGetValue(gun, out var olcumler)) seri[gun] = (olcumler.Sum() / olcumler.Count, false);
+            else if (birimOlc.TryGetValue(gun, out var olcumler)) seri[gun] = (olcumler.Sum() / olcumler.Count, false);
             else if (girisSu.TryGetValue(gun, out var girisSuyu)) seri[gun] = (girisSuyu, false);
-            else if (tesisOlc2.TryGetValue(gun, out var butunOlcumler)) seri[gun] = (butunOlcumler.Sum() / butunOlcumler.Count, false);
+            else if (tesisGenel.TryGetValue(gun, out var butunOlcumler)) seri[gun] = (butunOlcumler.Sum() / butunOlcumler.Count, false);
             else seri[gun] = (VarsayilanSicaklik(aylik, gun, ihtiyatli), true);
         }
         return seri;
@@ -360,15 +360,15 @@ public static partial class Akd
         SortedDictionary<string, double> seri = new(StringComparer.Ordinal);
         if (string.CompareOrdinal(cp.Tarih, bas) >= 0) seri[cp.Tarih] = cp.G;
         var capaSayisi = capalar.Count;
-        var j2 = i + 1;
+        var siradaki = i + 1;
         foreach (var (tarih, deger) in sicaklik)
         {
-            var yem = deger.Derece;
+            var derece = deger.Derece;
             // A day counts toward growth only when it is at or above the species minimum and is
             // not a recorded zero-feed day; days with no feed entry still count. Negative
             // temperatures are clamped to zero.
-            var etkin = yem >= minBuyumeSicaklik && !(yemHaritasi.TryGetValue(tarih, out var kg) && kg <= 0)
-                ? Math.Max(yem, 0) : 0.0;
+            var etkin = derece >= minBuyumeSicaklik && !(yemHaritasi.TryGetValue(tarih, out var kg) && kg <= 0)
+                ? Math.Max(derece, 0) : 0.0;
             // Growth runs on the cube root of weight: each day adds TGC × effective degrees /
             // 1000. With TGC 2 and 10 °C, the cube root rises by 0.02 a day, so 100 g (cube root
             // about 4.64) reaches about 105 g after 5 days.
@@ -377,27 +377,27 @@ public static partial class Akd
             // Any anchors dated on or before this day replace the modelled weight with the
             // measured one, take over their calibrated TGC if given, and restart the degree-day
             // count, so Dg only counts days since the last anchor.
-            while (j2 < capaSayisi && string.CompareOrdinal(capalar[j2].Tarih, tarih) <= 0)
+            while (siradaki < capaSayisi && string.CompareOrdinal(capalar[siradaki].Tarih, tarih) <= 0)
             {
-                h = Kup(capalar[j2].G);
-                if (capalar[j2].Tgc is > 0 and var tgcJ2) tgc = tgcJ2;
-                son = capalar[j2];
+                h = Kup(capalar[siradaki].G);
+                if (capalar[siradaki].Tgc is > 0 and var capaTgc) tgc = capaTgc;
+                son = capalar[siradaki];
                 dg = 0;
-                j2++;
+                siradaki++;
             }
             // Only days from bas onward are reported, although the model starts from the anchor
             // before bas.
             if (string.CompareOrdinal(tarih, bas) >= 0) seri[tarih] = Math.Pow(h, 3);
         }
-        var sonuc2 = new GramSonuc { Tgc = tgc, Capa = son, Dg = dg, G = Math.Pow(h, 3) };
-        foreach (var (tarih, deger) in seri) sonuc2.Seri[tarih] = deger;
-        return sonuc2;
+        var gramSonuc = new GramSonuc { Tgc = tgc, Capa = son, Dg = dg, G = Math.Pow(h, 3) };
+        foreach (var (tarih, deger) in seri) gramSonuc.Seri[tarih] = deger;
+        return gramSonuc;
     }
 
     public static GramSonuc ModelGram(Uygulama app, Kayit p, string tarih, Kayit? tur = null, long? haricTartim = null)
         => GramSerisi(app, p, tarih, tarih, tur, haricTartim);
 
-    /// <summary>Kalibre edilmiş TGC ile hedef gramaja tahmin tarihi (PHP <c>Akd::hasat_tarihi_tahmin</c>).</summary>
+    /// <summary>Kalibre edilmiş TGC ile hedef gramaja tahmin tarihi.</summary>
     public static string? HasatTarihiTahmin(Uygulama app, Kayit p, Kayit? tur, double ort, double tgc, double hedef)
     {
         if (hedef <= 0 || ort <= 0 || tgc <= 0) return null;
@@ -405,7 +405,7 @@ public static partial class Akd
         if (ort >= hedef) return bugun;
         // Total degree-days still needed: the gap between cube roots times 1000 / TGC. From 100 g
         // to 1000 g at TGC 2 that is about (10 − 4.64) × 500 ≈ 2680 degree-days.
-        var gunlukEksik = (Math.Pow(hedef, 1.0 / 3.0) - Math.Pow(ort, 1.0 / 3.0)) * 1000 / tgc;
+        var gerekenDg = (Math.Pow(hedef, 1.0 / 3.0) - Math.Pow(ort, 1.0 / 3.0)) * 1000 / tgc;
         var aylik = AylikSicaklik(Satir(app, "tesis", p["tesis_id"]));
         var asgari = F(tur?["min_buyume_sicaklik"]);
         var simdi = Saat.Bugun;
@@ -416,9 +416,9 @@ public static partial class Akd
         {
             simdi = simdi.AddDays(1);
             var tarih = simdi.ToString("yyyy-MM-dd", Inv);
-            var gunlu = VarsayilanSicaklik(aylik, tarih);
-            if (gunlu >= asgari) toplam += gunlu;
-            if (toplam >= gunlukEksik) return tarih;
+            var derece = VarsayilanSicaklik(aylik, tarih);
+            if (derece >= asgari) toplam += derece;
+            if (toplam >= gerekenDg) return tarih;
         }
         return null;
     }
@@ -440,11 +440,11 @@ public static partial class Akd
         var ilac = Cevir.Double(db.Deger("SELECT COALESCE(SUM(`ilac_maliyeti`), 0) FROM `tedavi` WHERE `balik_parti_id` = ?", partiId));
         var dogrudan = Cevir.Double(db.Deger("SELECT COALESCE(SUM(`tutar`), 0) FROM `finans_hareket` WHERE `balik_parti_id` = ? AND `hareket_turu` = 'gider'", partiId));
         var havuz = Cevir.Double(db.Deger("SELECT COALESCE(SUM(`tutar`), 0) FROM `finans_hareket` WHERE `tesis_id` = ? AND `balik_parti_id` IS NULL AND `hareket_turu` = 'gider' AND `tarih` >= ? AND `tarih` <= ?", tesisId, bas, bit));
-        var havuzToplami = Cevir.Double(db.Deger("SELECT COALESCE(SUM(k.`verilen_kg`), 0) FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` WHERE g.`tesis_id` = ? AND g.`tarih` >= ? AND g.`tarih` <= ?", tesisId, bas, bit));
+        var tesisYemi = Cevir.Double(db.Deger("SELECT COALESCE(SUM(k.`verilen_kg`), 0) FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` WHERE g.`tesis_id` = ? AND g.`tarih` >= ? AND g.`tarih` <= ?", tesisId, bas, bit));
         var partiyemi = Cevir.Double(db.Deger("SELECT COALESCE(SUM(k.`verilen_kg`), 0) FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` WHERE k.`balik_parti_id` = ? AND g.`tarih` >= ? AND g.`tarih` <= ?", partiId, bas, bit));
         // Facility expenses not tied to any batch are shared in proportion to this batch's share
         // of feed given in the same period; if no feed was given, the share is zero.
-        var havuzPay = havuzToplami > 0 ? havuz * partiyemi / havuzToplami : 0;
+        var havuzPay = tesisYemi > 0 ? havuz * partiyemi / tesisYemi : 0;
         // Cost already handed down to child batches is subtracted so it is not counted twice.
         var devredilen = Cevir.Double(db.Deger("SELECT COALESCE(SUM(`devir_maliyet`), 0) FROM `balik_parti` WHERE `ust_parti_id` = ?", partiId));
         var toplam = yavru + yem + ilac + dogrudan + havuzPay - devredilen;
