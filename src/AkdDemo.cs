@@ -60,7 +60,7 @@ public static class AkdDemo
     static double D(decimal x) => (double)x;
     /// <summary>
     /// Defaults fill only keys that are absent. A key given explicitly as null stays null (for
-    /// example tesis_id at line 173), because ContainsKey is true for it.
+    /// example tesis_id on the AKY15-2609-11 lot), because ContainsKey is true for it.
     /// </summary>
     static Kayit Ile(Kayit v, Kayit varsayilan)
     {
@@ -92,9 +92,9 @@ public static class AkdDemo
     static void LotEkle(Kayit v, ref Baglam a) => Kaydet("malzeme_lot", Ile(v, new Kayit { ["hareket_turu"] = "alis", ["kdv_orani"] = 1 }), null, ref a);
     static long PartiEkle(Kayit v, ref Baglam a, ref SimDurum b) => Kaydet("balik_parti", Ile(v, new Kayit { ["balik_turu_id"] = b.tAlabalik, ["kaynak"] = "acilis_devri", ["stoklama_tarihi"] = Gun(-46, ref a) }), null, ref a);
     /// <summary>Yerel ortalama (klimatolojik ay ortalaması arasında yumuşatılır).</summary>
-    static double SuSicakligi(long tesis, string t, ref SimDurum a)
+    static double SuSicakligi(long tesis, string t, ref SimDurum b)
     {
-        var seri = a.aylik[tesis];
+        var seri = b.aylik[tesis];
         // Assumes a "yyyy-MM-dd" date string, with the month at index 5 and the day at index 8.
         int ay0 = int.Parse(t.Substring(5, 2), Inv) - 1, gun = int.Parse(t.Substring(8, 2), Inv);
         // The day is measured from the 15th of the month. Before the 15th, f is negative and the
@@ -116,15 +116,15 @@ public static class AkdDemo
         // 1.8.
         b.sim[pid] = new Sim { N = adet ?? Cevir.Tam(kay["stoklama_adet"]), G = g ?? Akd.ModelGram(a.app, kay, tarih).G, Tgc = tgc != 0 ? tgc : 1.8, Unite = Cevir.Tam(kay["unite_id"]), Tesis = Cevir.Tam(kay["tesis_id"]) };
     }
-    static long YemSec(long pid, double g, ref SimDurum a)
+    static long YemSec(long pid, double g, ref SimDurum b)
     {
         // Feed choice by mean weight: below 30 g mY0, 30 to under 150 g mY1, 800 g and over mY4.
-        if (g < 30) return a.mY0;
-        if (g < 150) return a.mY1;
-        if (g >= 800) return a.mY4;
+        if (g < 30) return b.mY0;
+        if (g < 150) return b.mY1;
+        if (g >= 800) return b.mY4;
         // Between 150 and 800 g, Keban batches get mY3, except those in kucukler, which stay on
         // mY2 like Hazar batches.
-        return a.sim[pid].Tesis == a.kbn && !a.kucukler.Contains(pid) ? a.mY3 : a.mY2;
+        return b.sim[pid].Tesis == b.kbn && !b.kucukler.Contains(pid) ? b.mY3 : b.mY2;
     }
     static void OrnekTartimEkle(long pid, string tarih, Kayit? ek, ref Baglam a, ref SimDurum b)
     {
@@ -145,7 +145,7 @@ public static class AkdDemo
         long oid = Kaydet("ornek_tartim", k, ornekler, ref a);
         var o = Akd.Satir(a.app, "ornek_tartim", oid);
         // The stored weighing's mean and calibrated TGC are adopted only when biomass update is
-        // still 1 and the mean is positive. Passing biyokutle_guncelle = 0 (line 516) leaves the
+        // still 1 and the mean is positive. Passing biyokutle_guncelle = 0 (the keban1 check weighing on day −2) leaves the
         // simulation untouched. The "ellecleme" marker becomes the death reason in the next daily
         // log.
         if (Cevir.Tam(o["biyokutle_guncelle"]) == 1 && Akd.F(o["ort_g"]) > 0) { b.sim[pid].G = Akd.F(o["ort_g"]); if (Akd.F(o["kalibre_tgc"]) > 0) b.sim[pid].Tgc = Akd.F(o["kalibre_tgc"]); b.sim[pid].Olay = "ellecleme"; }
@@ -258,9 +258,9 @@ public static class AkdDemo
         foreach (var (kod, sat, sut) in new[] { ("H-01", 1, 1), ("H-02", 1, 2), ("H-03", 1, 3), ("H-04", 1, 4), ("H-05", 1, 5) })
             hU[kod] = Kaydet("unite", new Kayit { ["kod"] = kod, ["tesis_id"] = hazar, ["unite_tipi"] = "beton_havuz", ["en_m"] = 4, ["boy_m"] = 40, ["su_derinligi_m"] = 1.2m, ["max_yogunluk_kg_m3"] = 35, ["aerasyon"] = sut >= 4 ? 1 : 0, ["sira_no"] = sut, ["harita_satir"] = sat, ["harita_sutun"] = sut, ["dinlenme_gun"] = 14, ["durum"] = kod == "H-05" ? "bakimda" : "bos", ["notlar"] = kod == "H-05" ? "Giriş savağı ve beton çatlak onarımı; " + Tr.TarihBicim(Gun(10, ref bag)) + " tamamlanacak." : null }, null, ref bag);
         hU["Y-01"] = Kaydet("unite", new Kayit { ["kod"] = "Y-01", ["tesis_id"] = hazar, ["unite_tipi"] = "dairesel_tank", ["en_m"] = 6, ["su_derinligi_m"] = 1.2m, ["max_yogunluk_kg_m3"] = 30, ["aerasyon"] = 1, ["sira_no"] = 6, ["harita_satir"] = 2, ["harita_sutun"] = 1, ["dinlenme_gun"] = 10 }, null, ref bag);
-        // yv shifts each cage's net dates. A negative value puts the next net check in the past.
-        foreach (var (kod, sat, sut, yv) in new[] { ("K-01", 1, 1, 4), ("K-02", 1, 2, -3), ("K-03", 1, 3, 25), ("K-04", 2, 1, -2), ("K-05", 2, 2, 40) })
-            hU[kod] = Kaydet("unite", new Kayit { ["kod"] = kod, ["tesis_id"] = durum.kbn, ["unite_tipi"] = "dairesel_kafes", ["cevre_m"] = 70, ["su_derinligi_m"] = 12, ["max_yogunluk_kg_m3"] = 20, ["ag_goz_mm"] = kod == "K-04" ? 14 : 22, ["ag_takilma_tarihi"] = Gun(-150 + yv, ref bag), ["sonraki_ag_kontrol"] = Gun(yv, ref bag), ["sira_no"] = ((sat - 1) * 3) + sut, ["harita_satir"] = sat, ["harita_sutun"] = sut, ["dinlenme_gun"] = 21 }, null, ref bag);
+        // agKontrolGun shifts each cage's net dates. A negative value puts the next net check in the past.
+        foreach (var (kod, sat, sut, agKontrolGun) in new[] { ("K-01", 1, 1, 4), ("K-02", 1, 2, -3), ("K-03", 1, 3, 25), ("K-04", 2, 1, -2), ("K-05", 2, 2, 40) })
+            hU[kod] = Kaydet("unite", new Kayit { ["kod"] = kod, ["tesis_id"] = durum.kbn, ["unite_tipi"] = "dairesel_kafes", ["cevre_m"] = 70, ["su_derinligi_m"] = 12, ["max_yogunluk_kg_m3"] = 20, ["ag_goz_mm"] = kod == "K-04" ? 14 : 22, ["ag_takilma_tarihi"] = Gun(-150 + agKontrolGun, ref bag), ["sonraki_ag_kontrol"] = Gun(agKontrolGun, ref bag), ["sira_no"] = ((sat - 1) * 3) + sut, ["harita_satir"] = sat, ["harita_sutun"] = sut, ["dinlenme_gun"] = 21 }, null, ref bag);
         hU["K-06"] = Kaydet("unite", new Kayit { ["kod"] = "K-06", ["tesis_id"] = durum.kbn, ["unite_tipi"] = "kare_kafes", ["en_m"] = 12, ["boy_m"] = 12, ["su_derinligi_m"] = 8, ["max_yogunluk_kg_m3"] = 20, ["ag_goz_mm"] = 18, ["ag_takilma_tarihi"] = Gun(-20, ref bag), ["sonraki_ag_kontrol"] = Gun(70, ref bag), ["sira_no"] = 6, ["harita_satir"] = 2, ["harita_sutun"] = 3, ["durum"] = "dinlenmede", ["bosaltma_tarihi"] = Gun(-20, ref bag), ["dinlenme_gun"] = 30, ["notlar"] = "Hasat sonrası ağ değiştirildi, dip temizliği yapıldı." }, null, ref bag);
 
         // ----- Partiler ---------------------------------------------------
@@ -271,7 +271,7 @@ public static class AkdDemo
         long keban1 = PartiEkle(new() { ["unite_id"] = hU["K-01"], ["stoklama_adet"] = 39800, ["stoklama_ort_g"] = 950, ["yavru_birim_fiyat"] = 85, ["yavru_lot_no"] = "MNZ-2603-07", ["saglik_belge_no"] = "VSS-62-0211/2026", ["yem_malzeme_id"] = durum.mY4, ["hedef_hasat_g"] = 1200, ["planli_hasat_tarihi"] = Gun(2, ref bag), ["notlar"] = $"Programa geçiş açılış devri: sayım ve kova tartımıyla. Yavru birim fiyatı alanında balık başı defter değeri. İhracatlık iri alabalık; hasat {Tr.TarihBicim(Gun(2, ref bag))} planlandı." }, ref bag, ref durum);
         long keban2 = PartiEkle(new() { ["unite_id"] = hU["K-02"], ["stoklama_adet"] = 54200, ["stoklama_ort_g"] = 470, ["yavru_birim_fiyat"] = 40, ["yavru_lot_no"] = "MNZ-2605-14", ["saglik_belge_no"] = "VSS-62-0392/2026", ["yem_malzeme_id"] = durum.mY3, ["hedef_hasat_g"] = 600, ["notlar"] = "Programa geçiş açılış devri: sayım ve kova tartımıyla. Yavru birim fiyatı alanında balık başı defter değeri." }, ref bag, ref durum);
         long keban3 = PartiEkle(new() { ["unite_id"] = hU["K-03"], ["stoklama_adet"] = 49500, ["stoklama_ort_g"] = 120, ["yavru_birim_fiyat"] = 12, ["yavru_lot_no"] = "MNZ-2607-22", ["saglik_belge_no"] = "VSS-62-0731/2026", ["yem_malzeme_id"] = durum.mY1, ["notlar"] = "Programa geçiş açılış devri: sayım ve kova tartımıyla. Yavru birim fiyatı alanında balık başı defter değeri." }, ref bag, ref durum);
-        // K-04 is stocked at day −40. It joins the simulation only on that day (line 338), so it
+        // K-04 is stocked at day −40. It joins the simulation only on that day (the day −40 event), so it
         // gets no logs before then.
         long keban4 = PartiEkle(new() { ["unite_id"] = hU["K-04"], ["kaynak"] = "yavru_alimi", ["tedarikci_id"] = cMunzur, ["stoklama_tarihi"] = Gun(-40, ref bag), ["stoklama_adet"] = 45000, ["stoklama_ort_g"] = 45, ["yavru_birim_fiyat"] = 7, ["yavru_lot_no"] = "MNZ-2609-05", ["saglik_belge_no"] = "VSS-62-0988/2026", ["yem_malzeme_id"] = durum.mY1 }, ref bag, ref durum);
 
@@ -298,7 +298,7 @@ public static class AkdDemo
             {
                 // Keban gets no daily log today.
                 if (gun == 0 && tid == durum.kbn) continue;
-                double so = SuSicakligi(tid, tarih, ref durum);
+                double tesisSicakligi = SuSicakligi(tid, tarih, ref durum);
                 var yeni = new List<Kayit>();
                 // Keys are copied to a list because events later in the day add and remove
                 // batches.
@@ -308,15 +308,15 @@ public static class AkdDemo
                     // Today only the H-02 and H-03 batches are logged.
                     if (parti.Tesis != tid || (gun == 0 && parti.Unite != hU["H-02"] && parti.Unite != hU["H-03"])) continue;
                     double g = parti.G;
-                    double su = Akd.R(so + D(Demo.Ondalik(-0.3m, 0.3m, 2)), 1);
+                    double su = Akd.R(tesisSicakligi + D(Demo.Ondalik(-0.3m, 0.3m, 2)), 1);
                     double o2sabah = tid == hazar ? D(Demo.Ondalik(9.1m, 10.2m, 1)) : D(Demo.Ondalik(su > 18 ? 7.1m : 7.6m, su > 18 ? 8.2m : 8.9m, 1));
                     double o2aksam = tid == hazar ? D(Demo.Ondalik(8.6m, 9.6m, 1)) : D(Demo.Ondalik(7.8m, 9.2m, 1));
-                    // Forced low oxygen so K-03 matches the −9 log note and the water reading at
-                    // line 536.
+                    // Forced low oxygen so K-03 matches the −9 log note and the K-03 water reading
+                    // on day −9.
                     if (parti.Unite == hU["K-03"] && gun == -9) o2sabah = 6.6;
-                    bool bos = parti.Ac.Contains(gun);
+                    bool acGunu = parti.Ac.Contains(gun);
                     long malzeme = YemSec(pid, g, ref durum);
-                    var kalem = Akd.BeslemeSatiri(bag.app, malzeme, g, su).Item1;
+                    var kalem = Akd.BeslemeSatiri(bag.app, malzeme, g, su).satir;
                     // When no feeding-table row matches, the rate falls back to 1%.
                     double oran = kalem is not null ? Akd.F(kalem["oran_yuzde"]) : 1.0;
                     // Feed is halved when either oxygen reading is below 7 mg/L.
@@ -327,7 +327,7 @@ public static class AkdDemo
                     if (hasta) carpan *= 0.75;
                     // Feed kg = biomass kg × rate% × multiplier. Example: 20000 fish at 200 g =
                     // 4000 kg; at 1.1% that is 44 kg before the multiplier.
-                    double yemKg = bos ? 0 : Akd.R(parti.N * g / 1000.0 * oran / 100 * carpan, 1);
+                    double yemKg = acGunu ? 0 : Akd.R(parti.N * g / 1000.0 * oran / 100 * carpan, 1);
                     // Today only the morning meal is logged, at 55% of the daily amount.
                     if (gun == 0) yemKg = Akd.R(yemKg * 0.55, 1);
                     // The daily death fraction is 0.15–0.32% when sick and 0.01–0.05% otherwise.
@@ -336,22 +336,22 @@ public static class AkdDemo
                     // Reason order: disease first, then the pending event marker, then predators
                     // at Hazar with a 15% chance, then a weighted random pick.
                     string neden = hasta ? "hastalik" : parti.Olay ?? (tid == hazar && Demo.Olasilik(15) ? "predator" : Demo.Sec(nedenler));
-                    string? istah = bos ? null : hasta ? "zayif" : Demo.Sec(istahlar);
-                    yeni.Add(new Kayit { ["unite_id"] = parti.Unite, ["yem_malzeme_id"] = bos ? null : (object)malzeme, ["verilen_kg"] = yemKg, ["olu_adet"] = olu, ["olum_nedeni"] = olu > 0 ? neden : null, ["sicaklik"] = su, ["oksijen_sabah"] = o2sabah, ["oksijen_aksam"] = gun != 0 ? (object)o2aksam : null, ["istah"] = istah, ["aciklama"] = bos ? "Hasat öncesi aç bırakma" : gun != 0 ? (parti.Olay == "boylama" ? "Boylama sonrası ilk gün" : null) : "Sabah öğünü" });
+                    string? istah = acGunu ? null : hasta ? "zayif" : Demo.Sec(istahlar);
+                    yeni.Add(new Kayit { ["unite_id"] = parti.Unite, ["yem_malzeme_id"] = acGunu ? null : (object)malzeme, ["verilen_kg"] = yemKg, ["olu_adet"] = olu, ["olum_nedeni"] = olu > 0 ? neden : null, ["sicaklik"] = su, ["oksijen_sabah"] = o2sabah, ["oksijen_aksam"] = gun != 0 ? (object)o2aksam : null, ["istah"] = istah, ["aciklama"] = acGunu ? "Hasat öncesi aç bırakma" : gun != 0 ? (parti.Olay == "boylama" ? "Boylama sonrası ilk gün" : null) : "Sabah öğünü" });
                     // Counts drop by the logged deaths. The event marker is cleared so it affects
                     // only one day's log.
                     parti.N -= olu; parti.Olay = null;
                     // TGC growth: cube root of weight plus TGC × temperature / 1000, then cubed.
                     // Example: 100 g, TGC 1.8, 12 °C gives (4.6416 + 0.0216)³ ≈ 101.4 g. There is
                     // no growth on fasting days or below 3 °C.
-                    if (!bos && su >= 3) parti.G = Math.Pow(Math.Pow(g, 1.0 / 3) + (parti.Tgc * su / 1000.0), 3);
+                    if (!acGunu && su >= 3) parti.G = Math.Pow(Math.Pow(g, 1.0 / 3) + (parti.Tgc * su / 1000.0), 3);
                 }
                 if (yeni.Count > 0)
                 {
                     string hava = Demo.Sec(new[] { "acik", "acik", "bulutlu", "yagmurlu" });
-                    double? girisSicaklik = tid == hazar ? Akd.R(so, 1) : null;
+                    double? girisSicaklik = tid == hazar ? Akd.R(tesisSicakligi, 1) : null;
                     double? girisOksijen = tid == hazar ? D(Demo.Ondalik(10.0m, 10.6m, 1)) : null;
-                    // Logs two or more days old are marked approved. Line 589 later sets their
+                    // Logs two or more days old are marked approved. The UPDATE at the end of Yukle later sets their
                     // approver.
                     Kaydet("gunluk_kayit", new Kayit { ["tesis_id"] = tid, ["tarih"] = tarih, ["kaydeden"] = uS, ["hava_durumu"] = hava, ["giris_suyu_sicaklik"] = girisSicaklik, ["giris_suyu_oksijen"] = girisOksijen, ["onay_durumu"] = gun <= -2 ? "onaylandi" : "tamamlandi", ["notlar"] = gun == -9 && tid == durum.kbn ? "K-03 sabah oksijeni düşük; yem yarıya indirildi." : null }, yeni, ref bag);
                 }
@@ -508,15 +508,15 @@ public static class AkdDemo
                 double gBas = durum.sim[hazar1].G;
                 // 96.4% of the recorded count is harvested. The gap is explained by the predator
                 // reason below.
-                long yaklas = (long)Akd.R(adetBas * 0.964, 0);
+                long hasatAdedi = (long)Akd.R(adetBas * 0.964, 0);
                 var dagilim = new (string bs, string kal, double f, double kgOr)[] { ("porsiyon", "a", 0.62, 0.86), ("orta", "a", 0.30, 1.22), ("porsiyon", "b", 0.06, 0.82), ("porsiyon", "iskarta", 0.02, 0.70) };
                 var satirlar = new List<Kayit>();
-                long artan = yaklas;
+                long artan = hasatAdedi;
                 for (int i = 0; i < dagilim.Length; i++)
                 {
-                    // The last row takes the remainder, so the rows sum to exactly yaklas.
+                    // The last row takes the remainder, so the rows sum to exactly hasatAdedi.
                     // Example: 16000 gives 9920, 4800 and 960, leaving 320.
-                    long adet = i == dagilim.Length - 1 ? artan : (long)Akd.R(yaklas * dagilim[i].f, 0);
+                    long adet = i == dagilim.Length - 1 ? artan : (long)Akd.R(hasatAdedi * dagilim[i].f, 0);
                     // Each grade's kg uses the mean weight times a grade factor, for example 1.22
                     // for "orta".
                     artan -= adet; double kg = Akd.R(adet * gBas * dagilim[i].kgOr / 1000.0, 1);
@@ -653,7 +653,7 @@ public static class AkdDemo
 
         // ----- Sevkiyatlar --------------------------------------------------
         var kgH1 = HasatKilolari(hasatlar["h1"], ref bag);
-        // Portion A from h1 is split 55% here and 45% at line 546.
+        // Portion A from h1 is split 55% here and 45% in the processing-plant shipment below.
         long sevk1 = SevkiyatEkle(new() { ["tarih"] = Gun(-14, ref bag) + " 15:00:00", ["cari_id"] = cDogan, ["satis_turu"] = "hal_komisyoncu", ["sofor"] = "Murat Polat", ["arac_plaka"] = "23 AFK 512", ["sofor_telefon"] = Demo.Telefon(), ["varis_yeri"] = "Elazığ Toptancı Hali, 14 nolu dükkân", ["kunye_no"] = Kunye(), ["irsaliye_no"] = "İRS-2026-0412", ["fatura_no"] = "FKS2026000000412", ["fatura_durum"] = "kesildi", ["nakliye_tutar"] = 3500 }, new[] { SevkKalemi(hasatlar["h1"], "porsiyon", "a", kgH1["porsiyon_a"] * 0.55, 188, 10) }, ref bag);
         long sevk2 = SevkiyatEkle(new() { ["tarih"] = Gun(-13, ref bag) + " 09:00:00", ["cari_id"] = cToptanci, ["satis_turu"] = "toptanci", ["sofor"] = "Yusuf Demirtaş", ["arac_plaka"] = "44 DB 2210", ["varis_yeri"] = "Malatya Balık Hali", ["kunye_no"] = Kunye(), ["irsaliye_no"] = "İRS-2026-0413", ["fatura_no"] = "FKS2026000000413", ["fatura_durum"] = "kesildi" }, new[] { SevkKalemi(hasatlar["h1"], "orta", "a", kgH1["orta_a"], 176, 10), SevkKalemi(hasatlar["h1"], "porsiyon", "b", kgH1["porsiyon_b"], 152, 10) }, ref bag);
         SevkiyatEkle(new() { ["tarih"] = Gun(-12, ref bag) + " 10:00:00", ["cari_id"] = cIsleme, ["satis_turu"] = "isleme_tesisi", ["sofor"] = "Ali Rıza Kaya", ["arac_plaka"] = "44 FS 118", ["varis_yeri"] = "Fırat Su Ürünleri İşleme Tesisi, Battalgazi", ["kunye_no"] = Kunye(), ["irsaliye_no"] = "İRS-2026-0414", ["e_irsaliye_ettn"] = "7c2b9e40-51d3-4f0a-9a7e-2f61c8a1d913", ["fatura_no"] = "FKS2026000000414", ["fatura_durum"] = "kesildi" }, new[] { SevkKalemi(hasatlar["h1"], "porsiyon", "a", kgH1["porsiyon_a"] * 0.45, 171, 10) }, ref bag);

@@ -128,9 +128,9 @@ public static class AkdTestler
                 "Model gramı " + Akd.R(beklenen, 1).ToString(Inv) + " olmalı, bulunan: " + M(pt["tahmini_ort_g"]));
             // Biomass is read straight from the table column and not through Bul. 1000 fish ×
             // 113.5 g / 1000 ≈ 113.5 kg.
-            var biokFinans = app.Db.Deger("SELECT `biyokutle_kg` FROM `balik_parti` WHERE `id` = ?", k.Parti)!;
-            app.Dogrula(Yakin(biokFinans, 1000 * beklenen / 1000.0, 0.3),
-                "Biyokütle adet × gram olmalı, bulunan: " + M(biokFinans));
+            var biyokutle = app.Db.Deger("SELECT `biyokutle_kg` FROM `balik_parti` WHERE `id` = ?", k.Parti)!;
+            app.Dogrula(Yakin(biyokutle, 1000 * beklenen / 1000.0, 0.3),
+                "Biyokütle adet × gram olmalı, bulunan: " + M(biyokutle));
 
             // biyokutle_guncelle = 1 asks the save to push the weighed average back onto the
             // batch, which is checked at the end.
@@ -177,8 +177,8 @@ public static class AkdTestler
             var bugun = Tr.Bugun();
             // Water temperature is held at 12 °C. Only dissolved oxygen and yesterday's appetite
             // vary between calls.
-            Akd.YemOnerisi Hesapla(double? su, string? iq) =>
-                Akd.OnerilenYem(app, pt, k.Yem, 12.0, su, iq, bugun);
+            Akd.YemOnerisi Hesapla(double? o2, string? dunIstah) =>
+                Akd.OnerilenYem(app, pt, k.Yem, 12.0, o2, dunIstah, bugun);
             var oneri = Hesapla(9.0, null);
             // 2000 × 100 g = 200 kg, and 200 kg × 1.5 % = 3 kg at 9 mg/L oxygen.
             app.Dogrula(Math.Abs(oneri.Kg - 3.0) <= 0.01,
@@ -304,16 +304,16 @@ public static class AkdTestler
             } });
             // Falls back to an empty record so a missing line item fails the asserts with a
             // message instead of a null reference.
-            var kal = (app.Kalemler("gunluk_kayit", gk).FirstOrDefault()) ?? new Kayit();
-            var lotu = app.Bul("malzeme_lot", lotUzak);
+            var kal = app.Kalemler("gunluk_kayit", gk).FirstOrDefault() ?? new Kayit();
+            var lotA = app.Bul("malzeme_lot", lotUzak);
             var lotB = app.Bul("malzeme_lot", lotYakin);
             var malz = app.Bul("malzeme", k.Yem);
             app.Dogrula(Cevir.Tam(kal["yem_lot_id"]) == lotYakin,
                 "Yem, son kullanma tarihi daha yakın B lotundan verilmeli; seçilen lot: "
                 + (kal["yem_lot_id"] == null ? "—" : M(kal["yem_lot_id"])));
             // B: 300 − 120 = 180. A stays untouched at 500.
-            app.Dogrula(Yakin(lotB["kalan_miktar"], 180) && Yakin(lotu["kalan_miktar"], 500),
-                "B lotunda 180, A lotunda 500 kg kalmalı: " + M(lotB["kalan_miktar"]) + " / " + M(lotu["kalan_miktar"]));
+            app.Dogrula(Yakin(lotB["kalan_miktar"], 180) && Yakin(lotA["kalan_miktar"], 500),
+                "B lotunda 180, A lotunda 500 kg kalmalı: " + M(lotB["kalan_miktar"]) + " / " + M(lotA["kalan_miktar"]));
             // 500 + 300 − 120 = 680.
             app.Dogrula(Yakin(malz["mevcut_stok"], 680), "Mevcut stok 680 kg olmalı, bulunan: " + M(malz["mevcut_stok"]));
             // The cost uses the consumed lot's price: 120 × 50 = 6000.
@@ -402,13 +402,13 @@ public static class AkdTestler
                 ["komisyon_yuzde"] = 8, ["rusum_yuzde"] = 2, ["vade_gun"] = 10
             });
             // Komisyon + rüsum + nakliye kesilir; net tutar KDV dahildir.
-            Kayit YaSatir() => new Kayit
+            Kayit HalSevkiyati() => new Kayit
             {
                 ["cari_id"] = cari, ["satis_turu"] = "hal_komisyoncu", ["durum"] = "yolda",
                 ["fiyat_durum"] = "kesin", ["kdv_orani"] = 1, ["nakliye_tutar"] = 1000
             };
             // 400 kg of the 500 kg harvest lot is sold from this lot.
-            var s = K(app, "sevkiyat", YaSatir(), kalemler: new List<Kayit> { new()
+            var s = K(app, "sevkiyat", HalSevkiyati(), kalemler: new List<Kayit> { new()
             {
                 ["hasat_id"] = h, ["boy_sinifi"] = "porsiyon", ["kalite"] = "a",
                 ["kg"] = 400, ["birim_fiyat"] = 150
@@ -434,7 +434,7 @@ public static class AkdTestler
             app.Dogrula(red != null && red.Contains("künye", StringComparison.Ordinal),
                 "Künye no girilmeden \"Teslim edildi\" yapılamamalı: " + (red ?? "yapıldı"));
             // 200 kg exceeds the 100 kg left on the lot.
-            red = HataMetni(() => K(app, "sevkiyat", YaSatir(),
+            red = HataMetni(() => K(app, "sevkiyat", HalSevkiyati(),
                 kalemler: new List<Kayit> { new() { ["hasat_id"] = h, ["boy_sinifi"] = "porsiyon", ["kalite"] = "a",
                     ["kg"] = 200, ["birim_fiyat"] = 150 } }));
             app.Dogrula(red != null && red.Contains("kalan", StringComparison.Ordinal),
@@ -476,27 +476,27 @@ public static class AkdTestler
             // Hedef partinin model ağırlığı birleşim ortalamasına girer.
             var hedef = app.Bul("balik_parti", pt2);
             // The source count is captured before the transfer so the drop can be checked.
-            var source = app.Bul("balik_parti", k.Parti);
+            var kaynakOnce = app.Bul("balik_parti", k.Parti);
             var t = K(app, "transfer", new Kayit
             {
                 ["tarih"] = Tr.Bugun(), ["islem_turu"] = "birlestirme",
                 ["kaynak_parti_id"] = k.Parti, ["hedef_unite_id"] = u2, ["adet"] = 300, ["ort_g"] = 100, ["tasima_olumu"] = 10
             });
-            var tr2 = app.Bul("transfer", t);
+            var transfer = app.Bul("transfer", t);
             // (300 × 100 + 500 × target gram) / 800, rounded to one decimal.
             var beklenenG = Akd.R((300 * 100.0 + 500 * Cevir.Double(hedef["tahmini_ort_g"])) / 800.0, 1);
-            app.Dogrula(tr2.Metin("hedef_islem") == "birlestir" && Cevir.Tam(tr2["hedef_parti_id"]) == pt2,
-                "Hedef ünitedeki aynı türden partiye birleştirme yapılmalı: " + tr2.Metin("hedef_islem"));
-            app.Dogrula(Yakin(tr2["birlesim_ort_g"], beklenenG, 0.05),
-                "Birleşim gramı ağırlıklı ortalama " + beklenenG.ToString(Inv) + " olmalı, bulunan: " + M(tr2["birlesim_ort_g"]));
-            var src = app.Bul("balik_parti", k.Parti);
-            var hdk = app.Bul("balik_parti", pt2);
+            app.Dogrula(transfer.Metin("hedef_islem") == "birlestir" && Cevir.Tam(transfer["hedef_parti_id"]) == pt2,
+                "Hedef ünitedeki aynı türden partiye birleştirme yapılmalı: " + transfer.Metin("hedef_islem"));
+            app.Dogrula(Yakin(transfer["birlesim_ort_g"], beklenenG, 0.05),
+                "Birleşim gramı ağırlıklı ortalama " + beklenenG.ToString(Inv) + " olmalı, bulunan: " + M(transfer["birlesim_ort_g"]));
+            var kaynakSonra = app.Bul("balik_parti", k.Parti);
+            var hedefSonra = app.Bul("balik_parti", pt2);
             // The 10 transport deaths leave the source but never reach the target. The source
             // drops by 310 and the target reaches 500 + 300 = 800.
-            app.Dogrula(src.Tam("mevcut_adet") == source.Tam("mevcut_adet") - 310
-                && hdk.Tam("mevcut_adet") == 800,
-                "Kaynakta 310 (300 + 10 taşıma ölümü) eksilmeli, hedef 800 olmalı: " + M(src["mevcut_adet"])
-                + " / " + M(hdk["mevcut_adet"]));
+            app.Dogrula(kaynakSonra.Tam("mevcut_adet") == kaynakOnce.Tam("mevcut_adet") - 310
+                && hedefSonra.Tam("mevcut_adet") == 800,
+                "Kaynakta 310 (300 + 10 taşıma ölümü) eksilmeli, hedef 800 olmalı: " + M(kaynakSonra["mevcut_adet"])
+                + " / " + M(hedefSonra["mevcut_adet"]));
             // 5000 exceeds the source batch's remaining count.
             var red = HataMetni(() => K(app, "transfer", new Kayit
             {
@@ -550,10 +550,10 @@ public static class AkdTestler
                 ["sonuc"] = "devam"
             });
             var tdk = app.Bul("tedavi", td);
-            var pt2 = app.Bul("balik_parti", k.Parti);
+            var parti = app.Bul("balik_parti", k.Parti);
             // VHS tür kartında ihbarı mecburi olarak işaretli (`ihbari_mecburi`)
-            app.Dogrula(tdk.Tam("ihbar_gerekli") == 1 && pt2.Metin("hasat_kilidi") == "ihbar",
-                "VHS ihbarı mecburi: parti ihbar kilidinde olmalı, kilit: " + pt2.Metin("hasat_kilidi"));
+            app.Dogrula(tdk.Tam("ihbar_gerekli") == 1 && parti.Metin("hasat_kilidi") == "ihbar",
+                "VHS ihbarı mecburi: parti ihbar kilidinde olmalı, kilit: " + parti.Metin("hasat_kilidi"));
             var u2 = K(app, "unite", new Kayit
             {
                 ["kod"] = "T-03", ["tesis_id"] = k.Tesis, ["unite_tipi"] = "beton_havuz",
@@ -575,9 +575,9 @@ public static class AkdTestler
                 ["ihbar_kilidi_kaldirildi"] = 1, ["ihbar_tarihi"] = Tr.Bugun(),
                 ["ihbar_kurumu"] = "İlçe Tarım ve Orman Müdürlüğü"
             }, td);
-            pt2 = app.Bul("balik_parti", k.Parti);
-            app.Dogrula(pt2.Metin("hasat_kilidi") == "yok", "Kilit kaldırılınca parti hasada açılmalı, kilit: "
-                + pt2.Metin("hasat_kilidi"));
+            parti = app.Bul("balik_parti", k.Parti);
+            app.Dogrula(parti.Metin("hasat_kilidi") == "yok", "Kilit kaldırılınca parti hasada açılmalı, kilit: "
+                + parti.Metin("hasat_kilidi"));
         });
 
         // ── Saha personelinin günlük kayıt penceresi ────────────────────────
@@ -641,11 +641,11 @@ public static class AkdTestler
                 ["boy_sinifi"] = "porsiyon", ["kalite"] = "a", ["adet"] = 1000, ["kg"] = 1000
             } });
             var tesis = app.Bul("tesis", k.Tesis);
-            var u = Akd.Kapasite(app, tesis);
+            var kap = Akd.Kapasite(app, tesis);
             // 4,000 carried over + 1,000 harvested = 5,000 kg, and 5,000 / 10,000 = 50 %.
-            app.Dogrula(Math.Abs(u.Uretim - 5000) < 0.01 && Math.Abs((u.Yuzde ?? 0) - 50) < 0.01,
-                "Üretim 4.000 devir + 1.000 hasat = 5.000 kg, kapasite %50 olmalı: " + u.Uretim.ToString(Inv)
-                + " / " + (u.Yuzde ?? 0).ToString(Inv));
+            app.Dogrula(Math.Abs(kap.Uretim - 5000) < 0.01 && Math.Abs((kap.Yuzde ?? 0) - 50) < 0.01,
+                "Üretim 4.000 devir + 1.000 hasat = 5.000 kg, kapasite %50 olmalı: " + kap.Uretim.ToString(Inv)
+                + " / " + (kap.Yuzde ?? 0).ToString(Inv));
             // The facility card is read after the harvest, so the stored usage must already
             // reflect it.
             app.Dogrula(Yakin(tesis["kapasite_kullanim"], 50, 0.05),
