@@ -33,7 +33,7 @@ namespace AkuaDefter {
         }
         /// <summary>Tesis seçimi; değişimde yalnızca korunan parametreler tutulur ve tesis parametresi yeniden kurulur.</summary>
         public static SecimAlani TesisSecimi(Uygulama app, SayfaBaglami b, long secili, string bosEtiket, params string[] korunan) {
-            var s = A.Secim(null, Akd.TesisSecenekleri(app).Select(t => new SecimOgesi(t.Item1.ToString(Inv), t.Item2)),
+            var s = A.Secim(null, Akd.TesisSecenekleri(app).Select(t => new SecimOgesi(t.Id.ToString(Inv), t.Etiket)),
                     secili > 0 ? secili.ToString(Inv) : null, bosEtiket);
             s.Width = 300;
             s.Degisti += (_, _) => {

@@ -111,7 +111,7 @@ public static class CiftlikHaritasiSayfasi
         var maxSutun = Math.Max(ilkMaxSutun, Math.Min(Math.Max(unitelerListesi.Count, 1), 6));
         var kullanilan = new HashSet<(int, int)>();
         var sira = 0;
-        var elYazisi = 0;
+        var siraylaYerlesen = 0;
         // Satır/sütunu girilmemiş (ya da başka üniteyle çakışan) ünite, girilmiş yerleşimin altındaki satırlara sırayla akar.
         var izgara = new Grid();
         var maxSatir = 0;
@@ -125,7 +125,7 @@ public static class CiftlikHaritasiSayfasi
             // shared cell.
             if (rr <= 0 || cc <= 0 || kullanilan.Contains((rr, cc)))
             {
-                elYazisi++;
+                siraylaYerlesen++;
                 do
                 {
                     // Fallback cells fill rows below the highest hand-entered row, left to right,
@@ -211,9 +211,9 @@ public static class CiftlikHaritasiSayfasi
         }
 
         icerik.Children.Add(Ui.Kart(govde, tesis.Metin("ad") + " · " + Olcutler.First(o => o.Anahtar == olcut).Etiket));
-        if (elYazisi > 0)
+        if (siraylaYerlesen > 0)
         {
-            icerik.Children.Add(AkdArayuz.Not($"{elYazisi} ünitenin harita satırı / sütunu girilmemiş; bu üniteler alt satırlara sırayla yerleştirildi. Ünite kartındaki \"Harita\" alanlarından gerçek yerleşimi girin."));
+            icerik.Children.Add(AkdArayuz.Not($"{siraylaYerlesen} ünitenin harita satırı / sütunu girilmemiş; bu üniteler alt satırlara sırayla yerleştirildi. Ünite kartındaki \"Harita\" alanlarından gerçek yerleşimi girin."));
         }
         icerik.Children.Add(AkdArayuz.Not("Hücreye tıklayınca partinin (boş ünitede ünitenin) kartı açılır. Ağırlık ve biyokütle sıcaklığa bağlı büyüme modelinin (TGC) bugünkü tahminidir; son örnek tartımla kalibre edilir."));
 
@@ -305,7 +305,7 @@ public static class CiftlikHaritasiSayfasi
                 }
                 case "oksijen":
                 {
-                    var o2 = Akd.SonOlcum(app, u.Id, tesis.Id, bugun).Item2;
+                    var o2 = Akd.SonOlcum(app, u.Id, tesis.Id, bugun).Oksijen;
                     if (!o2.HasValue)
                     {
                         return ("gri", "Ölçüm yok", ozet);

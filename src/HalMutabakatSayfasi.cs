@@ -25,7 +25,7 @@ public static class HalMutabakatSayfasi
   {
     // Opened from the shipment page itself ("v" = sevkiyat), the selected shipment arrives as
     // "id"; from anywhere else it arrives as "sevk". Zero or missing means nothing is selected.
-    long secId = Akd.Metin(b.Al("v", null)) == "sevkiyat"
+    long secId = Akd.Metin(b.Al("v")) == "sevkiyat"
       ? AkdArayuz.SayiParametresi(b, "id")
       : AkdArayuz.SayiParametresi(b, "sevk");
     var bas = AkdArayuz.TarihParametresi(b, "bas") ?? Tr.AyBasi(Tr.SureEkle(Saat.Simdi, -2, "month"));
@@ -86,13 +86,13 @@ public static class HalMutabakatSayfasi
     var kunyeGovdesi = kunyesiz.Select(s =>
     {
       // This cell stays null when the user cannot write, so the Künye column is then left empty.
-      UIElement test = null;
+      UIElement kunyeHucresi = null;
       MetinAlani kutu = null;
       if (yazabilir)
       {
         kutu = Ui.Metin(null, null, "HKS künye no");
         kutu.Width = 170;
-        test = Ui.Yatay(6, kutu, Ui.Buton("Kaydet", "ikincil", "kaydet", () =>
+        kunyeHucresi = Ui.Yatay(6, kutu, Ui.Buton("Kaydet", "ikincil", "kaydet", () =>
         {
           // The page is refreshed only on success; after a failure the typed number stays in the
           // box.
@@ -107,7 +107,7 @@ public static class HalMutabakatSayfasi
       {
         AkdArayuz.Kalin(s.Metin("sevk_no")), Tr.TarihSaatBicim(s["tarih"]),
         app.GorunumAdi("cari", Cevir.Tam(s["cari_id"])), app.Goster("sevkiyat", "satis_turu", s["satis_turu"]),
-        Tr.SayiBicim(s["toplam_kg"], 1), s.Metin("arac_plaka"), Ui.SecimRozeti(app, "sevkiyat", "durum", s["durum"]), test
+        Tr.SayiBicim(s["toplam_kg"], 1), s.Metin("arac_plaka"), Ui.SecimRozeti(app, "sevkiyat", "durum", s["durum"]), kunyeHucresi
       };
     }).ToList();
     gorunum.Children.Add(Ui.Kart(Ui.Dikey(10,
@@ -168,7 +168,7 @@ public static class HalMutabakatSayfasi
   }
 
   /// <summary>Bir hal satışının fiyat kesinleşme/mutabakat kartı: kalem fiyatları ve kesintiler girilip sevkiyat kesinleşir.</summary>
-  static UIElement FiyatKarti(Uygulama app, Kayit s, bool secili, bool yazabilir, System.Action sonra)
+  static UIElement FiyatKarti(Uygulama app, Kayit s, bool secili, bool yazabilir, Action sonra)
   {
     var cari = Akd.Satir(app, "cari", s["cari_id"]);
     var kalemler = app.Kalemler("sevkiyat", s.Id);
@@ -194,7 +194,7 @@ public static class HalMutabakatSayfasi
         ipucu.VerticalAlignment = VerticalAlignment.Center;
         // The average hint is placed beside the field only when there is a past average above
         // zero.
-        fiyat = ort > 0 ? Ui.Yatay(8, alan, ipucu) : (object)alan;
+        fiyat = ort > 0 ? Ui.Yatay(8, alan, ipucu) : alan;
       }
       else fiyat = Tr.ParaBicim(k["birim_fiyat"], "₺");
       satirlar.Add(new object[]
@@ -205,7 +205,7 @@ public static class HalMutabakatSayfasi
       });
     }
 
-    UIElement test = Ui.Tablo(new[]
+    UIElement kalemTablosu = Ui.Tablo(new[]
     {
       new TabloSutunu("Hasat lotu", false, "Auto", 0, false), new TabloSutunu("Boy sınıfı", false, "*", 0, false),
       new TabloSutunu("Kalite", false, "*", 0, false), new TabloSutunu("Kasa", true, "Auto", 0, false),
@@ -213,7 +213,7 @@ public static class HalMutabakatSayfasi
     }, satirlar, new object[] { AkdArayuz.Kalin("Toplam"), null, null, null, AkdArayuz.Kalin(Tr.SayiBicim(toplam, 1)), null },
       null, "Kayıt bulunamadı.");
 
-    var govde = Ui.Dikey(12, test);
+    var govde = Ui.Dikey(12, kalemTablosu);
     if (yazabilir)
     {
       // The percentage is taken in order from the shipment's own rate, then the agent's card, then
@@ -259,8 +259,8 @@ public static class HalMutabakatSayfasi
   {
     // Field values are read here on the UI thread into plain decimals before the attempt runs, so
     // the worker overload never touches controls.
-    var f = fiyatlar.ToDictionary(kv => kv.Key, kv => kv.Value.Deger);
-    return AkdArayuz.Dene(app, () => FiyatKesinlestir(app, sid, f, kom, rus, sto, nak));
+    var fiyatDegerleri = fiyatlar.ToDictionary(kv => kv.Key, kv => kv.Value.Deger);
+    return AkdArayuz.Dene(app, () => FiyatKesinlestir(app, sid, fiyatDegerleri, kom, rus, sto, nak));
   }
 
   public static void FiyatKesinlestir(Uygulama app, long sid, IReadOnlyDictionary<long, decimal?> fiyatlar, decimal? kom, decimal? rus, decimal? sto, decimal? nak)

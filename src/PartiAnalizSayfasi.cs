@@ -55,8 +55,8 @@ public static class PartiAnalizSayfasi
 
         icerik.Children.Add(Ui.DengeliIzgara(
             Ui.Istatistik("Biyokütle kazancı", $"{Tr.SayiBicim(analiz.Kazanc, 0)} kg", "artis", "yesil", $"{Tr.TarihBicim(analiz.Bas)} – {Tr.TarihBicim(analiz.Bit)} · {analiz.Gun} gün"),
-            Ui.Istatistik("Ekonomik FCR", es(analiz.Efcr, 2), "grafik", "mor", "verilen yem / net kazanç"),
-            Ui.Istatistik("Biyolojik FCR", es(analiz.Bfcr, 2), "grafik", "turkuaz", "ölü balık kazanca eklenerek"),
+            Ui.Istatistik("Ekonomik FCR", Bicim(analiz.Efcr, 2), "grafik", "mor", "verilen yem / net kazanç"),
+            Ui.Istatistik("Biyolojik FCR", Bicim(analiz.Bfcr, 2), "grafik", "turkuaz", "ölü balık kazanca eklenerek"),
             Ui.Istatistik("SGR", analiz.Sgr != null ? "%" + Tr.SayiBicim(analiz.Sgr, 3) + " / gün" : "—", "olcu", "mavi", $"{Tr.SayiBicim(analiz.G0, 1)} → {Tr.SayiBicim(analiz.G1, 1)} g"),
             Ui.Istatistik("Sürvi", analiz.Surv != null ? "%" + Tr.SayiBicim(analiz.Surv, 1) : "—", "kalp", "yesil", $"{Tr.SayiBicim(analiz.OluAdet, 0)} ölü · {Tr.SayiBicim(analiz.OluKg, 0)} kg"),
             Ui.Istatistik("Yemleme oranı", analiz.YemlemeOrani != null ? "%" + Tr.SayiBicim(analiz.YemlemeOrani, 2) + " / gün" : "—", "yemek", "turuncu", $"{Tr.SayiBicim(analiz.YemKg, 0)} kg yem"),
@@ -82,7 +82,7 @@ public static class PartiAnalizSayfasi
             Tablo(Sutun("Kalem", false, "3*"), Sutun("Tutar", true), Sutun("Pay", true),
                 satirlar: kirilim.Select(r => (object[])[r.Item1, Tr.ParaBicim(r.Item2, "₺"),
                     m.Toplam > 0 ? "%" + Tr.SayiBicim(r.Item2 / m.Toplam * 100, 1) : ""]).ToList(),
-                son: [Kalin("Toplam"), Kalin(Tr.ParaBicim(m.Toplam, "₺")), null!], varsayilan: "Kayıt bulunamadı."),
+                son: [Kalin("Toplam"), Kalin(Tr.ParaBicim(m.Toplam, "₺")), null], varsayilan: "Kayıt bulunamadı."),
             ZenginYazi("Üretim (hasat + canlı): ", ($"{Tr.SayiBicim(m.UretimKg, 0)} kg", true),
                 " · Kilogram başı maliyet: ", (m.KgMaliyet != null ? $"{Tr.ParaBicim(m.KgMaliyet, "₺")}" : "—", true)));
         icerik.Children.Add(Ui.Izgara(Kart(denge, baslik: "Dönem dengesi"),
@@ -100,8 +100,8 @@ public static class PartiAnalizSayfasi
         var tartimSatirlari = tartimlar.Select(o => (object[])[
             Tr.TarihBicim(o["tarih"]), Tr.SayiBicim(o["toplam_adet"], 0), Kalin(Tr.SayiBicim(o["ort_g"], 1)),
             Tr.SayiBicim(o["model_tahmini_g"], 1), o["sapma_yuzde"] != null ? Tr.SayiBicim(o["sapma_yuzde"], 1) + "%" : "—",
-            o["cv_yuzde"] != null ? "%" + Tr.SayiBicim(o["cv_yuzde"], 1) : "—", es(Akd.N(o["gercek_tgc"]), 3), es(Akd.N(o["sgr"]), 3),
-            (Tam(o["biyokutle_guncelle"]) == 1 ? (object)Rozet("Kalibre", "yesil") : Rozet("Onay bekliyor", "sari")) ]).ToList();
+            o["cv_yuzde"] != null ? "%" + Tr.SayiBicim(o["cv_yuzde"], 1) : "—", Bicim(Akd.N(o["gercek_tgc"]), 3), Bicim(Akd.N(o["sgr"]), 3),
+            (Tam(o["biyokutle_guncelle"]) == 1 ? Rozet("Kalibre", "yesil") : Rozet("Onay bekliyor", "sari")) ]).ToList();
         icerik.Children.Add(Kart(
             Tablo(Sutun("Tarih"), Sutun("Örnek", true, "*"), Sutun("Ort. g", true, "*"), Sutun("Model tahmini", true, "*"),
                 Sutun("Sapma", true, "*"), Sutun("CV", true, "*"), Sutun("Gerçek TGC", true, "*"), Sutun("SGR", true, "*"), Sutun("Model"),
@@ -132,7 +132,7 @@ public static class PartiAnalizSayfasi
                 ("Hedefe ulaşma (tahmini)", !string.IsNullOrEmpty(hedefTarih) ? $"{Tr.TarihBicim(hedefTarih)} ({Math.Max(Tr.GunFarki(Tr.Bugun(), hedefTarih), 0)} gün; tesisin aylık varsayılan sıcaklıklarıyla)" : "—"),
                 ("Planlı hasat", Tr.TarihBicim(p["planli_hasat_tarihi"])),
                 ("Hedefte beklenen biyokütle", hedef > 0 ? $"{Tr.SayiBicim(Tam(p["mevcut_adet"]) * hedef / 1000.0, 0)} kg (bugünkü adetle)" : ""),
-                ("Hasat kilidi", kilit.Tur == "yok" ? (object)Rozet("Yok", "yesil") : KilitRozeti(kilit.Tur, kilit.Bitis))),
+                ("Hasat kilidi", kilit.Tur == "yok" ? Rozet("Yok", "yesil") : KilitRozeti(kilit.Tur, kilit.Bitis))),
                 baslik: "Hasat projeksiyonu"));
         }
 
@@ -152,27 +152,26 @@ public static class PartiAnalizSayfasi
         sayfa.Aksiyonlar.Add(Buton("Yazdır", "hayalet", "yazdir", () => Gezgin.Yazdir("balik_parti", p.Id, "parti-karti")));
         return sayfa;
 
-        void PartiyeGit(long id2)
+        void PartiyeGit(long partiId)
         {
             b.Parametreler.Clear();
-            b.Parametreler["parti"] = id2.ToString(Inv);
+            b.Parametreler["parti"] = partiId.ToString(Inv);
             b.Yenile();
         }
     }
 
     /// <summary>Atalar + partinin kendisi + birleşenler + alt partilerden dağılım.</summary>
-    static UIElement Izlenebilirlik(Uygulama app, CY.Veri.Kayit p, Action<long> ac)
+    static UIElement Izlenebilirlik(Uygulama app, Kayit p, Action<long> ac)
     {
         var iz = Akd.PartiIzlenebilirlik(app, p);
         var agac = Ui.Dikey(4);
         foreach (var x in Enumerable.Reverse(iz.Ust))
             agac.Children.Add(Satir("↑", x, OlayEki(x, false)));
-        var simdi = Satir("●", p, OlayEki(p, true));
-        agac.Children.Add(simdi);
+        agac.Children.Add(Satir("●", p, OlayEki(p, true)));
         foreach (var x in iz.Birlesen) agac.Children.Add(Satir("", x));
         foreach (var x in iz.Alt) agac.Children.Add(Satir("", x));
 
-        UIElement Satir(string onEk, CY.Veri.Kayit x, string ek = null)
+        UIElement Satir(string onEk, Kayit x, string ek = null)
         {
             var panel = new WrapPanel();
             if (onEk.Length > 0)
@@ -191,7 +190,7 @@ public static class PartiAnalizSayfasi
             panel.Children.Add(bilgi);
             return panel;
         }
-        string OlayEki(CY.Veri.Kayit x, bool lot) =>
+        string OlayEki(Kayit x, bool lot) =>
             !Bos(x["tedarikci_id"]) ? " · yavru: " + app.GorunumAdi("cari", Tam(x["tedarikci_id"])) + (lot && !Bos(x["yavru_lot_no"]) ? " lot " + x.Metin("yavru_lot_no") : "") : "";
 
         var yemTablo = Tablo(Sutun("Yem", false, "2*"), Sutun("Lot", false, "*"), Sutun("SKT"), Sutun("Verildiği dönem"), Sutun("Kg", true),
@@ -211,7 +210,7 @@ public static class PartiAnalizSayfasi
 
     /// <summary>Parti kapanışı (yalnız yönetici): başarılı tamamlama veya imha işareti;
     /// kapalı partinin yeniden açılması da yöneticiye özel.</summary>
-    static UIElement Kapanis(Uygulama app, CY.Veri.Kayit p, bool yonetici, SayfaBaglami b)
+    static UIElement Kapanis(Uygulama app, Kayit p, bool yonetici, SayfaBaglami b)
     {
         string durum = p.Metin("durum");
         long mevcut = Tam(p["mevcut_adet"]);
@@ -224,18 +223,18 @@ public static class PartiAnalizSayfasi
                 if (!yonetici && !app.Kimlik.RolIzinli("uretim")) throw new Hata("Parti kapanışı için üretim sorumlusu ya da yönetici yetkisi gerekir.");
                 var not = guncel.Metin("notlar").Trim();
                 string dt = Saat.Simdi.ToString("dd.MM.yyyy", Inv);
-                string d = guncel.Metin("durum");
+                string guncelDurum = guncel.Metin("durum");
                 switch (islem)
                 {
                     case "kapat":
-                        if (d != "hasat_edildi" && d != "transfer_edildi" && !(d == "aktif" && Tam(guncel["mevcut_adet"]) <= 0))
+                        if (guncelDurum != "hasat_edildi" && guncelDurum != "transfer_edildi" && !(guncelDurum == "aktif" && Tam(guncel["mevcut_adet"]) <= 0))
                             throw new Hata("Yalnızca hasadı / transferi tamamlanmış ya da mevcut adedi sıfır olan parti kapatılabilir.");
                         app.Kaydet("balik_parti", new Kayit { ["durum"] = "kapandi", ["kapanis_tarihi"] = Bos(guncel["kapanis_tarihi"]) ? Tr.Bugun() : guncel["kapanis_tarihi"],
                             ["notlar"] = (not + "\n" + dt + " parti kapatıldı (maliyet ve FCR kesinleşti)." + (gerekce.Length > 0 ? " " + gerekce : "")).Trim() }, p.Id);
                         app.Bildir("basari", guncel.Metin("parti_no") + " kapatıldı; maliyet ve FCR kesinleşti.");
                         break;
                     case "imha":
-                        if (d != "aktif") throw new Hata("Yalnızca aktif parti imha edilerek kapatılabilir.");
+                        if (guncelDurum != "aktif") throw new Hata("Yalnızca aktif parti imha edilerek kapatılabilir.");
                         if (gerekce.Length == 0) throw new Hata("İmha / zorunlu kapanış için gerekçe yazın (ör. toplu ölüm, hastalık, imha tutanağı no).");
                         app.Kaydet("balik_parti", new Kayit { ["durum"] = "imha", ["kapanis_tarihi"] = Tr.Bugun(),
                             ["notlar"] = (not + "\n" + dt + " imha edildi: " + gerekce).Trim() }, p.Id);
@@ -243,9 +242,9 @@ public static class PartiAnalizSayfasi
                         break;
                     case "ac":
                         if (!app.Kimlik.Yonetici) throw new Hata("Kapanmış partiyi yalnızca yönetici yeniden açabilir.");
-                        if (d != "kapandi" && d != "imha") throw new Hata("Parti kapalı değil.");
+                        if (guncelDurum != "kapandi" && guncelDurum != "imha") throw new Hata("Parti kapalı değil.");
                         string yeni = Tam(guncel["mevcut_adet"]) > 0 ? "aktif" : Tam(guncel["kum_hasat_adet"]) > 0 ? "hasat_edildi" : "transfer_edildi";
-                        app.Kaydet("balik_parti", new Kayit { ["durum"] = yeni, ["kapanis_tarihi"] = yeni == "aktif" ? null! : guncel["kapanis_tarihi"],
+                        app.Kaydet("balik_parti", new Kayit { ["durum"] = yeni, ["kapanis_tarihi"] = yeni == "aktif" ? null : guncel["kapanis_tarihi"],
                             ["notlar"] = (not + "\n" + dt + " yönetici tarafından yeniden açıldı." + (gerekce.Length > 0 ? " " + gerekce : "")).Trim() }, p.Id);
                         app.Bildir("basari", guncel.Metin("parti_no") + " yeniden açıldı.");
                         break;
@@ -274,6 +273,4 @@ public static class PartiAnalizSayfasi
             foreach (var dugme in yigin.Children.OfType<Button>()) dugme.HorizontalAlignment = HorizontalAlignment.Left;
         return kutu.Children.Count > 0 ? kutu : null;
     }
-
-    internal static string es(double? x, int bs = 2) => Bicim(x, bs);
 }

@@ -139,7 +139,7 @@ public static class SahaGirisiSayfasi
             onerilen += s.Oneri.Kg;
             // Given feed and deaths are summed only over units that already have an entry. The
             // suggestion total covers all units.
-            if (s.Kalem != null) { girilen++; verilen += F((object?)s.Kalem["verilen_kg"]); olu += Cevir.Tam((object?)s.Kalem["olu_adet"]); }
+            if (s.Kalem != null) { girilen++; verilen += F(s.Kalem["verilen_kg"]); olu += Cevir.Tam(s.Kalem["olu_adet"]); }
         }
         // The ratio is shown only when there is both a suggestion and an entry. Math.Max keeps the
         // divisor at least 0.1 kg, e.g. 45 kg given against 50 kg suggested shows %90.
@@ -165,7 +165,7 @@ public static class SahaGirisiSayfasi
         var girdiler = new Dictionary<long, Girdiler>();
         foreach (var s in satirlar)
         {
-            CY.Veri.Kayit? k = s.Kalem; YemOnerisi o = s.Oneri;
+            Kayit? k = s.Kalem; YemOnerisi o = s.Oneri;
             var g = new Girdiler
             {
                 Verilen = Sayi(mod == "kart" ? "Verilen yem (kg)" : null, k?["verilen_kg"], 1, Tr.SayiKisa(o.Kg, 1)),
@@ -190,12 +190,12 @@ public static class SahaGirisiSayfasi
             var kartlar = new List<UIElement>();
             foreach (var s in satirlar)
             {
-                var g = girdiler[s.Unite.Id]; YemOnerisi o = s.Oneri; CY.Veri.Kayit p = s.Parti; CY.Veri.Kayit? dun = s.Dun;
+                var g = girdiler[s.Unite.Id]; YemOnerisi o = s.Oneri; Kayit p = s.Parti; Kayit? dun = s.Dun;
                 string onerNot = OneriNotu(o);
                 var icerik = Ui.Dikey(8);
                 var ust = new WrapPanel();
-                var parti = Ui.Baglanti(p.Metin("parti_no")!, () => Gezgin.Ac("balik_parti", p.Id)); parti.Margin = new(0, 0, 6, 0);
-                ust.Children.Add(parti);
+                var partiBaglantisi = Ui.Baglanti(p.Metin("parti_no")!, () => Gezgin.Ac("balik_parti", p.Id)); partiBaglantisi.Margin = new(0, 0, 6, 0);
+                ust.Children.Add(partiBaglantisi);
                 if (AkdArayuz.KilitRozeti(p.Metin("hasat_kilidi")) is { } kilitR) ust.Children.Add(kilitR);
                 if (s.Kalem != null) ust.Children.Add(Ui.Rozet("Girildi", "yesil", yumusak: true));
                 icerik.Children.Add(ust);
@@ -215,7 +215,7 @@ public static class SahaGirisiSayfasi
 
                 if (dun != null)
                     icerik.Children.Add(Ui.Yazi("Dün: " + Tr.SayiKisa(dun["verilen_kg"], 1) + " kg yem · " + Tr.SayiBicim(dun["olu_adet"], 0) + " ölü"
-                        + (Cevir.Bos(dun["istah"]) ? "" : " · iştah " + (Istahlar.TryGetValue(dun.Metin("istah")!, out var i) ? i : dun.Metin("istah")))
+                        + (Cevir.Bos(dun["istah"]) ? "" : " · iştah " + (Istahlar.TryGetValue(dun.Metin("istah")!, out var istahAdi) ? istahAdi : dun.Metin("istah")))
                         + (dun["sicaklik"] != null ? " · " + Tr.SayiKisa(dun["sicaklik"], 1) + " °C" : ""), true, 12.5));
 
                 icerik.Children.Add(Ui.Form((g.Verilen, AlanGenisligi.Yarim), (g.Olu, AlanGenisligi.Ceyrek), (g.Neden, AlanGenisligi.Ceyrek), (g.Sicaklik, AlanGenisligi.Ceyrek), (g.Istah, AlanGenisligi.Ceyrek), (g.O2Sabah, AlanGenisligi.Ceyrek), (g.O2Aksam, AlanGenisligi.Ceyrek), (g.Yem, AlanGenisligi.Yarim), (g.Not, AlanGenisligi.Yarim)));
@@ -305,20 +305,20 @@ public static class SahaGirisiSayfasi
     }
 
     /// <summary>Kartlı ve tablolu giriş aynı kayıt altına yazar.</summary>
-    private static bool Kaydet(Uygulama app, CY.Veri.Kayit tesis, string tarih, CY.Veri.Kayit? gk, List<SahaSatiri> satirlar, Dictionary<long, Girdiler> girdiler,
+    private static bool Kaydet(Uygulama app, Kayit tesis, string tarih, Kayit? gk, List<SahaSatiri> satirlar, Dictionary<long, Girdiler> girdiler,
         SayiAlani girisSic, SayiAlani girisO2, SecimAlani hava, MetinAlani gunNotu, bool onayla, bool sahaMi)
     {
-        var mevcut = new Dictionary<long, CY.Veri.Kayit>();
+        var mevcut = new Dictionary<long, Kayit>();
         // Existing items are indexed by unit so each one can be matched and updated in place.
         if (gk != null) foreach (var k in app.Kalemler("gunluk_kayit", gk.Id)) mevcut[Cevir.Tam(k["unite_id"])] = k;
 
-        var kalemler = new List<CY.Veri.Kayit>();
+        var kalemler = new List<Kayit>();
         var islenen = new HashSet<long>();
         foreach (var s in satirlar)
         {
             long uniteId = s.Unite.Id; islenen.Add(uniteId);
             var g = girdiler[uniteId];
-            var k = new CY.Veri.Kayit { ["unite_id"] = uniteId };
+            var k = new Kayit { ["unite_id"] = uniteId };
             bool anlamli = false;
             foreach (string alan in Alanlar)
             {
@@ -340,7 +340,7 @@ public static class SahaGirisiSayfasi
         // Nothing was written, so false keeps the page and what was typed on it.
         if (kalemler.Count == 0) { app.Bildir("uyari", "Hiçbir ünite için değer girilmedi; kayıt yapılmadı."); return false; }
 
-        var ust = new CY.Veri.Kayit
+        var ust = new Kayit
         {
             ["tesis_id"] = tesis.Id,
             ["tarih"] = tarih,
@@ -361,7 +361,7 @@ public static class SahaGirisiSayfasi
             // The header and all items are written in one call. Totals and missing-unit counts are
             // then read back from the stored row.
             long id = app.Kaydet("gunluk_kayit", ust, gk?.Id, kalemler);
-            CY.Veri.Kayit? satir = app.Bul("gunluk_kayit", id);
+            Kayit? satir = app.Bul("gunluk_kayit", id);
             long girilmemis = Cevir.Tam(satir?["eksik_unite"]);
             // Totals default to 0 if the stored row cannot be read back.
             app.Bildir("basari", $"Günlük kayıt kaydedildi: {kalemler.Count} ünite, {Tr.SayiKisa(satir?["toplam_verilen_kg"] ?? 0, 1)} kg yem, {Tr.SayiBicim(satir?["toplam_olu"] ?? 0, 0)} ölü." + (girilmemis > 0 ? $" {girilmemis} ünite henüz girilmedi." : ""));
@@ -375,7 +375,7 @@ public static class SahaGirisiSayfasi
         // When the facility is not found, nothing is printed and no message is shown.
         if (cizelge == null) return;
         var tesis = Akd.Satir(app, "tesis", tesisId);
-        CY.Arayuz.DisaAktar.Pdf(app, cizelge, "Yemleme cizelgesi - " + (tesis?.Metin("kod") ?? "tesis") + " - " + tarih);
+        DisaAktar.Pdf(app, cizelge, "Yemleme cizelgesi - " + (tesis?.Metin("kod") ?? "tesis") + " - " + tarih);
     }
 
     /// <summary>Elde doldurulacak günlük yemleme çizelgesi belgesi.</summary>
