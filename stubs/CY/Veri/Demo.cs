@@ -30,9 +30,9 @@ public static class Demo
         var toplam = 0;
         for (var i = 0; i < 9; i++)
         {
-            var tmp = (ilk[i] - '0' + 9 - i) % 10;
-            if (tmp == 0) continue;
-            var v = tmp * (int)Math.Pow(2, 9 - i) % 9;
+            var basamak = (ilk[i] - '0' + 9 - i) % 10;
+            if (basamak == 0) continue;
+            var v = basamak * (int)Math.Pow(2, 9 - i) % 9;
             toplam += v == 0 ? 9 : v;
         }
         return ilk + (10 - toplam % 10) % 10;

@@ -40,8 +40,8 @@ public sealed class Veritabani : IDisposable
         foreach (var t in sema.Tablolar.Values)
         {
             Sorgu($"CREATE TABLE IF NOT EXISTS {Q(t.Ad)} (`id` INTEGER PRIMARY KEY AUTOINCREMENT)");
-            var var = Satirlar($"PRAGMA table_info({Q(t.Ad)})").Select(s => s.Metin("name")).ToHashSet();
-            foreach (var a in t.Alanlar.Where(a => !var.Contains(a.Ad)))
+            var mevcutKolonlar = Satirlar($"PRAGMA table_info({Q(t.Ad)})").Select(s => s.Metin("name")).ToHashSet();
+            foreach (var a in t.Alanlar.Where(a => !mevcutKolonlar.Contains(a.Ad)))
                 Sorgu($"ALTER TABLE {Q(t.Ad)} ADD COLUMN {Q(a.Ad)} {Tip(a.Tur)}");
         }
     }
