@@ -63,7 +63,7 @@ namespace AkuaDefter {
             var d2 = A.Tarih(null, Cevir.Tarih(bit));
             d1.Width = 150; d2.Width = 150;
             var d = A.Buton(dugme, "ikincil", simge, onTik: () => {
-                // If a date box is empty, the incoming start date is written back, so the button
+                // If a date box is empty, the incoming date is written back, so the button
                 // never clears a bound. Dates go out as invariant yyyy-MM-dd, the same form
                 // TarihParametresi reads.
                 b.Parametreler["bas"] = d1.Deger?.ToString("yyyy-MM-dd", Inv) ?? bas;
@@ -150,7 +150,7 @@ namespace AkuaDefter {
                 new TabloSutunu("Parti / ünite", Genislik: "2*"),
                 new TabloSutunu("Verildiği tarihler", Genislik: "2*"),
                 new TabloSutunu("Kg", Hizali: true)},
-                satirlar.Select(r => (IEnumerable<object?>)new object?[] { app.GorunumAdi("balik_parti", Cevir.Tam(r["p"])),
+                satirlar.Select(r => new object?[] { app.GorunumAdi("balik_parti", Cevir.Tam(r["p"])),
                     Tr.TarihBicim(r["ilk"]) + " – " + Tr.TarihBicim(r["son"]), Tr.SayiBicim(r["kg"], 1) }).ToList(),
                 satir: i => Gezgin.Ac("balik_parti", Cevir.Tam(satirlar[i]["p"])),
                 bos: "Bu lottan henüz yemleme kaydı yok.");
@@ -187,8 +187,8 @@ namespace AkuaDefter {
                 if (!Cevir.Bos(k["sonraki_tartim"]) && string.CompareOrdinal(k.Metin("sonraki_tartim"), Tr.Bugun()) < 0)
                     govde.Children.Add(A.Uyari("Örnek tartım gecikti (planlanan " + Tr.TarihBicim(k["sonraki_tartim"]) + "). Model, son tartımdan bu yana derece-günle tahmin ediyor.", "bilgi"));
                 var dugmeler = new WrapPanel();
-                void Ekle(string etiket, string simge, string v, object on) {
-                    var d = A.Buton(etiket, "ikincil", simge, onTik: () => Gezgin.YeniKayit(v, on));
+                void Ekle(string etiket, string simge, string tablo, object doldur) {
+                    var d = A.Buton(etiket, "ikincil", simge, onTik: () => Gezgin.YeniKayit(tablo, doldur));
                     d.Margin = new(0, 0, 6, 6);
                     dugmeler.Children.Add(d);
                 }
@@ -201,8 +201,8 @@ namespace AkuaDefter {
             // The chart always starts with the stocking point and ends with today's model weight.
             // Only weighings with a weight above 0 are added between them, in date order.
             var grafik = new List<(string, double)> { (Tr.TarihBicim(k["stoklama_tarihi"]) + " (stok)", Akd.R(Akd.F(k["stoklama_ort_g"]), 1)) };
-            foreach (var ok in app.Db.Satirlar("SELECT `tarih`, `ort_g` FROM `ornek_tartim` WHERE `balik_parti_id` = ? AND `ort_g` > 0 ORDER BY `tarih`", k.Id))
-                grafik.Add((Tr.TarihBicim(ok["tarih"]), Akd.R(Akd.F(ok["ort_g"]), 1)));
+            foreach (var tartim in app.Db.Satirlar("SELECT `tarih`, `ort_g` FROM `ornek_tartim` WHERE `balik_parti_id` = ? AND `ort_g` > 0 ORDER BY `tarih`", k.Id))
+                grafik.Add((Tr.TarihBicim(tartim["tarih"]), Akd.R(Akd.F(tartim["ort_g"]), 1)));
             grafik.Add(("Bugün (model)", Akd.R(Akd.F(k["tahmini_ort_g"]), 1)));
             return A.Dikey(14, A.Bolum("Parti durumu", govde), A.Bolum("Büyüme: stoklama, örnek tartımlar ve bugünkü model gramı", A.CubukGrafik(grafik, "sayi", 150)));
         }
@@ -217,21 +217,21 @@ namespace AkuaDefter {
 
         /// <summary>Arınma sayacı.</summary>
         public static UIElement? ArinmaSayaci(Kayit k, Uygulama app) {
-            var a = Akd.TedaviArinma(app, k);
-            if (!a.Var) return null;
+            var arinma = Akd.TedaviArinma(app, k);
+            if (!arinma.Var) return null;
             // Progress is capped at 100 percent, so overshooting the target fills the bar and goes
             // no further. A zero or negative target also counts as full. For example, 250 of 500
             // degree-days gives 50, and 600 of 500 gives 100.
-            var oran = a.Hedef > 0 ? Math.Min(a.Dg / a.Hedef * 100, 100) : 100;
+            var oran = arinma.Hedef > 0 ? Math.Min(arinma.Dg / arinma.Hedef * 100, 100) : 100;
             var panel = new WrapPanel();
-            var yazi = A.Yazi(Tr.SayiBicim(a.Dg, 0) + " / " + Tr.SayiBicim(a.Hedef, 0) + " derece-gün", boyut: 13);
+            var yazi = A.Yazi(Tr.SayiBicim(arinma.Dg, 0) + " / " + Tr.SayiBicim(arinma.Hedef, 0) + " derece-gün", boyut: 13);
             yazi.Margin = new(0, 0, 8, 4); yazi.VerticalAlignment = VerticalAlignment.Center;
             panel.Children.Add(yazi);
-            panel.Children.Add(a.Tamam ? A.Rozet("Arınma tamamlandı", "yesil", true) : A.Rozet("Tahmini bitiş " + Tr.TarihBicim(a.Bitis), "mor", true));
-            if (a.OnayBekliyor) { var r = A.Rozet("Veteriner onayı bekleniyor", "sari", true); r.Margin = new(6, 0, 0, 0); panel.Children.Add(r); }
+            panel.Children.Add(arinma.Tamam ? A.Rozet("Arınma tamamlandı", "yesil", true) : A.Rozet("Tahmini bitiş " + Tr.TarihBicim(arinma.Bitis), "mor", true));
+            if (arinma.OnayBekliyor) { var r = A.Rozet("Veteriner onayı bekleniyor", "sari", true); r.Margin = new(6, 0, 0, 0); panel.Children.Add(r); }
             // The bar takes a fraction from 0 to 1, so the percentage is rounded to one decimal
             // and then divided by 100.
-            return A.Bolum("Derece-gün arınma sayacı", A.Dikey(10, A.IlerlemeCubugu(Akd.R(oran, 1) / 100, a.Tamam ? "yesil" : "mor"), panel,
+            return A.Bolum("Derece-gün arınma sayacı", A.Dikey(10, A.IlerlemeCubugu(Akd.R(oran, 1) / 100, arinma.Tamam ? "yesil" : "mor"), panel,
                 Not("Tedavi bitişinin ertesi gününden bugüne günlük su sıcaklıkları toplanır; ölçüm olmayan günlerde tesisin bu ay ve komşu aylardaki varsayılanlarından en düşüğü kullanılır.")));
         }
 
@@ -241,14 +241,14 @@ namespace AkuaDefter {
             var acik = Akd.F(app.Db.Deger("SELECT COALESCE(SUM(`kalan_alacak`), 0) FROM `sevkiyat` WHERE `cari_id` = ? AND `durum` <> 'iptal'", k.Id));
             // Only due dates strictly before today count as overdue. A shipment due today is not
             // yet overdue.
-            var vadesi = Akd.F(app.Db.Deger("SELECT COALESCE(SUM(`kalan_alacak`), 0) FROM `sevkiyat` WHERE `cari_id` = ? AND `durum` <> 'iptal' AND `vade_tarihi` < ?", k.Id, Tr.Bugun()));
+            var vadesiGecen = Akd.F(app.Db.Deger("SELECT COALESCE(SUM(`kalan_alacak`), 0) FROM `sevkiyat` WHERE `cari_id` = ? AND `durum` <> 'iptal' AND `vade_tarihi` < ?", k.Id, Tr.Bugun()));
             var halBek = app.Db.DegerTam("SELECT COUNT(*) FROM `sevkiyat` WHERE `cari_id` = ? AND `fiyat_durum` = 'hal_bekliyor' AND `durum` <> 'iptal'", k.Id);
             var risk = Akd.F(k["risk_limiti"]); var bakiye = k.Ondalik("bakiye");
             return A.Bolum("Cari özeti", A.Izgara(new[] {
                 A.Istatistik("Bakiye", Tr.ParaBicim(bakiye), "cuzdan", bakiye < 0 ? "turuncu" : "mavi", bakiye < 0 ? "bizim borcumuz" : "alacağımız"),
                 A.Istatistik("Açık sevkiyat alacağı", Tr.ParaBicim(acik), "kamyon", risk > 0 && acik > risk ? "kirmizi" : "yesil",
                     risk > 0 ? "Risk limiti " + Tr.ParaBicim(risk) : null),
-                A.Istatistik("Vadesi geçen", Tr.ParaBicim(vadesi), "saat", vadesi > 0 ? "kirmizi" : "gri"),
+                A.Istatistik("Vadesi geçen", Tr.ParaBicim(vadesiGecen), "saat", vadesiGecen > 0 ? "kirmizi" : "gri"),
                 A.Istatistik("Fiyatı bekleyen hal sevkiyatı", halBek.ToString(Inv), "terazi", halBek > 0 ? "turuncu" : "gri"),
             }, 2, 10));
         }
@@ -293,11 +293,11 @@ namespace AkuaDefter {
                 // The colour follows the year-end projection, not current use. It is red from 100
                 // and yellow from the threshold.
                 var renk = proj >= 100 ? "kirmizi" : proj >= esik ? "sari" : "yesil";
-                var baslik = new System.Windows.Controls.DockPanel { LastChildFill = true };
+                var baslik = new DockPanel { LastChildFill = true };
                 var deger = A.Yazi(Tr.SayiBicim(kap.Uretim / 1000, 1) + " / " + Tr.SayiBicim(kap.Kapasite / 1000, 0) + " ton (%" + Tr.SayiBicim(oran, 1) + ")", kalin: true, boyut: 12.5);
                 // The value is docked to the right and added first, so the name, which is added
                 // last, fills the space that remains.
-                System.Windows.Controls.DockPanel.SetDock(deger, System.Windows.Controls.Dock.Right);
+                DockPanel.SetDock(deger, Dock.Right);
                 baslik.Children.Add(deger);
                 baslik.Children.Add(Kalin(k.Metin("ad")));
                 // The bar is capped at full while the text still shows the real percentage.

@@ -246,7 +246,7 @@ public static class AkdBelgeler
     {
         var tur = Akd.Tur(app, kayit["balik_turu_id"]);
         var an = Akd.PartiAnaliz(app, kayit);
-        var mal = an.Maliyet;
+        var maliyet = an.Maliyet;
         var iz = Akd.PartiIzlenebilirlik(app, kayit);
 
         b.IkiSutun(sol =>
@@ -258,7 +258,7 @@ public static class AkdBelgeler
                 ("Tesis / ünite", K(app.GorunumAdi("tesis", Cevir.Tam(kayit["tesis_id"])) + " · " + app.GorunumAdi("unite", Cevir.Tam(kayit["unite_id"])))),
                 ("Kaynak", app.Goster("balik_parti", "kaynak", kayit["kaynak"])
                     + (Cevir.Bos(kayit["tedarikci_id"]) ? string.Empty : " · " + K(app.GorunumAdi("cari", Cevir.Tam(kayit["tedarikci_id"]))))),
-                ("Yavru lotu / sağlık belgesi", K((kayit.MetinVeyaNull("yavru_lot_no") is { Length: > 0 } yl ? yl : "—") + " / " + (kayit.MetinVeyaNull("saglik_belge_no") is { Length: > 0 } ss ? ss : "—"))),
+                ("Yavru lotu / sağlık belgesi", K((kayit.MetinVeyaNull("yavru_lot_no") is { Length: > 0 } yavruLot ? yavruLot : "—") + " / " + (kayit.MetinVeyaNull("saglik_belge_no") is { Length: > 0 } saglikBelge ? saglikBelge : "—"))),
                 ("Stoklama", Tr.TarihBicim(kayit["stoklama_tarihi"]) + " · " + Tr.SayiBicim(kayit["stoklama_adet"], 0) + " adet × " + Tr.SayiKisa(kayit["stoklama_ort_g"], 1) + " g = " + Tr.SayiBicim(kayit["stoklama_kg"], 0) + " kg")
             ]));
         }, sag =>
@@ -269,7 +269,7 @@ public static class AkdBelgeler
                 ("Ortalama ağırlık", Tr.SayiBicim(kayit["tahmini_ort_g"], 1) + " g · " + Akd.BoyEtiket(Akd.BoySinifi(tur, Akd.F(kayit["tahmini_ort_g"])))),
                 ("Biyokütle / yoğunluk", Tr.SayiBicim(kayit["biyokutle_kg"], 0) + " kg · " + Tr.SayiBicim(kayit["yogunluk_kg_m3"], 1) + " kg/m³"),
                 ("Son tartım", Cevir.Bos(kayit["son_tartim_tarihi"]) ? "—" : Tr.TarihBicim(kayit["son_tartim_tarihi"]) + " · " + Tr.SayiBicim(kayit["son_tartim_ort_g"], 1) + " g"),
-                ("Model TGC", An(Akd.N(kayit["model_tgc"]), 3)),
+                ("Model TGC", AkdArayuz.Bicim(Akd.N(kayit["model_tgc"]), 3)),
                 ("Hasat kilidi", app.Goster("balik_parti", "hasat_kilidi", kayit["hasat_kilidi"])
                     + (Cevir.Bos(kayit["arinma_bitis"]) ? string.Empty : " · arınma ~" + Tr.TarihBicim(kayit["arinma_bitis"])))
             ]));
@@ -278,20 +278,20 @@ public static class AkdBelgeler
         b.Bolum("Performans · " + Tr.TarihBicim(an.Bas) + " – " + Tr.TarihBicim(an.Bit) + " (" + an.Gun + " gün)");
         b.Tablo(["Biyokütle kazancı (kg)", "Verilen yem (kg)", "eFCR", "bFCR", "SGR %/gün", "Sürvi %", "Ölü", "Hasat (kg)"],
             [[
-                Tr.SayiBicim(an.Kazanc, 0), Tr.SayiBicim(an.YemKg, 0), "**" + An(an.Efcr) + "**",
-                An(an.Bfcr), An(an.Sgr, 3), An(an.Surv, 1), Tr.SayiBicim(an.OluAdet, 0), Tr.SayiBicim(an.HasatKg, 0)
+                Tr.SayiBicim(an.Kazanc, 0), Tr.SayiBicim(an.YemKg, 0), "**" + AkdArayuz.Bicim(an.Efcr) + "**",
+                AkdArayuz.Bicim(an.Bfcr), AkdArayuz.Bicim(an.Sgr, 3), AkdArayuz.Bicim(an.Surv, 1), Tr.SayiBicim(an.OluAdet, 0), Tr.SayiBicim(an.HasatKg, 0)
             ]], sagSutunlar: [0, 1, 2, 3, 4, 5, 6, 7]);
 
         var toplamlar = new List<(string, string)>
         {
-            ("Yavru / devir", Tr.ParaBicim(mal.Yavru)), ("Yem", Tr.ParaBicim(mal.Yem)), ("İlaç ve aşı", Tr.ParaBicim(mal.Ilac)),
-            ("Doğrudan + genel gider", Tr.ParaBicim(mal.Dogrudan + mal.Genel))
+            ("Yavru / devir", Tr.ParaBicim(maliyet.Yavru)), ("Yem", Tr.ParaBicim(maliyet.Yem)), ("İlaç ve aşı", Tr.ParaBicim(maliyet.Ilac)),
+            ("Doğrudan + genel gider", Tr.ParaBicim(maliyet.Dogrudan + maliyet.Genel))
         };
         // Cost passed on to child batches is listed as a deduction only when positive.
-        if (mal.Devredilen > 0) toplamlar.Add(("− Alt partilere devredilen", Tr.ParaBicim(mal.Devredilen)));
+        if (maliyet.Devredilen > 0) toplamlar.Add(("− Alt partilere devredilen", Tr.ParaBicim(maliyet.Devredilen)));
         // Per-kg cost may be absent, in which case a dash is printed instead of a number.
-        toplamlar.Add(("Kg başı maliyet", mal.KgMaliyet.HasValue ? Tr.ParaBicim(mal.KgMaliyet.Value) : "—"));
-        toplamlar.Add(("Toplam maliyet", Tr.ParaBicim(mal.Toplam)));
+        toplamlar.Add(("Kg başı maliyet", maliyet.KgMaliyet.HasValue ? Tr.ParaBicim(maliyet.KgMaliyet.Value) : "—"));
+        toplamlar.Add(("Toplam maliyet", Tr.ParaBicim(maliyet.Toplam)));
         b.Toplamlar(toplamlar);
 
         // soy ağacı (üst partiler → bu parti → alt partiler)
@@ -339,7 +339,4 @@ public static class AkdBelgeler
         b.Not("Ağırlık ve biyokütle, örnek tartımlarla kalibre edilen sıcaklığa bağlı büyüme modelinin (TGC) tahminidir. eFCR = verilen yem / net biyokütle kazancı.");
         b.Imzalar("Üretim sorumlusu", "İşletme yetkilisi");
     }
-
-    /// <summary>Basılabilir rakam (2 ondalık). AkdArayuz.Bicim ile aynı biçim.</summary>
-    internal static string An(double? x, int bs = 2) => AkdArayuz.Bicim(x, bs);
 }

@@ -152,14 +152,14 @@ public static class AkdRaporlar
         string tesisKosulu = tesisId > 0 ? " AND g.`tesis_id` = ?" : string.Empty;
         // The parameter order must match the placeholders: start, end, then the facility id only
         // when its condition was appended.
-        var sqlDonem = new object?[] { bas, bit };
+        var donemParametreleri = new object?[] { bas, bit };
         if (tesisId > 0)
         {
-            sqlDonem = new object?[] { bas, bit, tesisId };
+            donemParametreleri = new object?[] { bas, bit, tesisId };
         }
 
         var nedenler = new List<(string Neden, long Adet, double EtG)>();
-        foreach (Kayit r in app.Db.Satirlar("SELECT k.`olum_nedeni` AS n, SUM(k.`olu_adet`) AS adet, SUM(k.`olu_adet` * COALESCE(p.`tahmini_ort_g`, 0)) AS g FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` LEFT JOIN `balik_parti` p ON p.`id` = k.`balik_parti_id` WHERE k.`olu_adet` > 0 AND g.`tarih` >= ? AND g.`tarih` <= ?" + tesisKosulu + " GROUP BY k.`olum_nedeni`", sqlDonem))
+        foreach (Kayit r in app.Db.Satirlar("SELECT k.`olum_nedeni` AS n, SUM(k.`olu_adet`) AS adet, SUM(k.`olu_adet` * COALESCE(p.`tahmini_ort_g`, 0)) AS g FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` LEFT JOIN `balik_parti` p ON p.`id` = k.`balik_parti_id` WHERE k.`olu_adet` > 0 AND g.`tarih` >= ? AND g.`tarih` <= ?" + tesisKosulu + " GROUP BY k.`olum_nedeni`", donemParametreleri))
         {
             string kod = r.Metin("n");
             // Unknown cause codes are shown as they stand. An empty code falls back to a
@@ -192,18 +192,18 @@ public static class AkdRaporlar
         }
 
         var satirlar = new List<object[]>();
-        long kumKisi = 0;
+        long kumulatifAdet = 0;
         foreach ((string neden, long adet, double etG) in nedenler)
         {
-            kumKisi += adet;
+            kumulatifAdet += adet;
             // Math.Max guards against a zero divisor, although the empty case already returned
             // above.
-            satirlar.Add(new object[] { neden, Tr.SayiBicim(adet, 0), Tr.SayiBicim(etG, 1), Tr.SayiBicim((double)adet / Math.Max(toplam, 1) * 100, 1), Tr.SayiBicim((double)kumKisi / Math.Max(toplam, 1) * 100, 1) });
+            satirlar.Add(new object[] { neden, Tr.SayiBicim(adet, 0), Tr.SayiBicim(etG, 1), Tr.SayiBicim((double)adet / Math.Max(toplam, 1) * 100, 1), Tr.SayiBicim((double)kumulatifAdet / Math.Max(toplam, 1) * 100, 1) });
         }
 
         // MAX of current count over a unit's rows takes one batch's figure, not a sum, when
         // several batches share the unit. Only the ten units with the most deaths are listed.
-        List<Kayit> uniteler = app.Db.Satirlar("SELECT k.`unite_id` AS u, SUM(k.`olu_adet`) AS adet, MAX(p.`mevcut_adet`) AS mevcut FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` LEFT JOIN `balik_parti` p ON p.`id` = k.`balik_parti_id` WHERE k.`olu_adet` > 0 AND g.`tarih` >= ? AND g.`tarih` <= ?" + tesisKosulu + " GROUP BY k.`unite_id` ORDER BY SUM(k.`olu_adet`) DESC LIMIT 10", sqlDonem);
+        List<Kayit> uniteler = app.Db.Satirlar("SELECT k.`unite_id` AS u, SUM(k.`olu_adet`) AS adet, MAX(p.`mevcut_adet`) AS mevcut FROM `gunluk_kalem` k JOIN `gunluk_kayit` g ON g.`id` = k.`gunluk_kayit_id` LEFT JOIN `balik_parti` p ON p.`id` = k.`balik_parti_id` WHERE k.`olu_adet` > 0 AND g.`tarih` >= ? AND g.`tarih` <= ?" + tesisKosulu + " GROUP BY k.`unite_id` ORDER BY SUM(k.`olu_adet`) DESC LIMIT 10", donemParametreleri);
         var uniteSatirlari = uniteler.Select(r => (object[])
         [
             app.GorunumAdi("unite", Cevir.Tam(r["u"])),
@@ -317,7 +317,7 @@ public static class AkdRaporlar
     public static object IlacDefteri(Uygulama app, SayfaBaglami b)
     {
         // With no start parameter the register opens at 1 January of the current year.
-        string bas = AkdArayuz.TarihParametresi(b, "bas") ?? new DateTime(Saat.Simdi.Year, 1, 1).ToString("yyyy-01-01", Inv);
+        string bas = AkdArayuz.TarihParametresi(b, "bas") ?? new DateTime(Saat.Simdi.Year, 1, 1).ToString("yyyy-MM-dd", Inv);
         string bit = AkdArayuz.TarihParametresi(b, "bit") ?? Tr.Bugun();
         Border filtre = AkdArayuz.FiltreCubugu(AkdArayuz.DonemGirdileri(b, bas, bit, "Uygula"));
 
@@ -334,15 +334,15 @@ public static class AkdRaporlar
             Kayit? ilac = Akd.Satir(app, "malzeme", k["ilac_id"]);
             if (ilac is not null && Cevir.Tam(ilac["antibiyotik"]) == 1)
             {
-                string ek = ilac.Metin("birim");
+                string birim = ilac.Metin("birim");
                 // Quantities stocked in kg or lt are scaled by 1000 so they add up in grams or
                 // millilitres; any other unit counts as grams already.
-                int birimGr = ek == "kg" || ek == "lt" ? 1000 : 1;
+                int gramCarpani = birim == "kg" || birim == "lt" ? 1000 : 1;
                 double oran = Akd.F(ilac["etken_oran_yuzde"]);
                 // An active-ingredient share of zero is read as 100 %, so a medicine with no share
                 // recorded counts in full. Example: 2 kg at 10 % gives 2 × 1000 × 10 / 100 = 200
                 // g.
-                toplamEtken += Akd.F(k["ilac_miktari"]) * birimGr * (oran == 0 ? 100 : oran) / 100;
+                toplamEtken += Akd.F(k["ilac_miktari"]) * gramCarpani * (oran == 0 ? 100 : oran) / 100;
             }
 
             string tani = Akd.Tanilar.TryGetValue(k.Metin("tani"), out string? taniAd) ? taniAd : k.Metin("tani");
@@ -366,7 +366,7 @@ public static class AkdRaporlar
 
         // Harvest dates hold a time of day, so the bounds are widened to the whole first and last
         // day. Treatment dates are compared bare.
-        double uretimTon = Akd.F((object?)app.Db.Deger("SELECT COALESCE(SUM(`toplam_kg`), 0) FROM `hasat` WHERE `hasat_tarihi` >= ? AND `hasat_tarihi` <= ?", bas + " 00:00:00", bit + " 23:59:59")) / 1000;
+        double uretimTon = Akd.F(app.Db.Deger("SELECT COALESCE(SUM(`toplam_kg`), 0) FROM `hasat` WHERE `hasat_tarihi` >= ? AND `hasat_tarihi` <= ?", bas + " 00:00:00", bit + " 23:59:59")) / 1000;
         // Production carried over from before the ledger started is added only when the period
         // lies within one calendar year and that year equals the facility's carry-over year.
         // Periods that span two years never include it.

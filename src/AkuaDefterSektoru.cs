@@ -117,11 +117,11 @@ namespace AkuaDefter
                 if (eski == null && Akd.DinlenmeKalan(unite) is { } dk && dk > 0)
                     app.Bildir("uyari", unite.Metin("kod") + " ünitesinin dinlenmesi bitmeden stoklandı (" + dk + " gün kalmıştı); gerekçeyi nota yazın.");
             }
-            var m = Akd.Satir(app, "malzeme", k["yem_malzeme_id"]);
+            var yem = Akd.Satir(app, "malzeme", k["yem_malzeme_id"]);
             // A feed with no species is allowed for any species. A feed tied to a species must
             // match the batch's species.
-            if (m != null && !Cevir.Bos(m["balik_turu_id"]) && Cevir.Tam(m["balik_turu_id"]) != Cevir.Tam(k["balik_turu_id"]))
-                throw new Hata(m.Metin("ad") + " bu tür için uygun değil.");
+            if (yem != null && !Cevir.Bos(yem["balik_turu_id"]) && Cevir.Tam(yem["balik_turu_id"]) != Cevir.Tam(k["balik_turu_id"]))
+                throw new Hata(yem.Metin("ad") + " bu tür için uygun değil.");
             // The old unit id is stashed under the batch id before the save. The after-save hook
             // reads it back, so the unit the batch left gets refreshed too.
             if (eski != null && Cevir.Tam(eski["unite_id"]) != Cevir.Tam(k["unite_id"]))
@@ -136,7 +136,7 @@ namespace AkuaDefter
             // Capacity is in tonnes per year and production is in kg, hence the ×1000. For
             // example, 45 000 kg against 60 t gives 75.0 %.
             d.Sanal("tesis", "kapasite_kullanim", (k, app) => Akd.F(k["kapasite_ton_yil"]) > 0
-                ? (object)Akd.R(Akd.TesisUretim(app, k.Id, Saat.Simdi.Year.ToString(Akd.Inv)) / (Akd.F(k["kapasite_ton_yil"]) * 1000) * 100, 1) : null);
+                ? Akd.R(Akd.TesisUretim(app, k.Id, Saat.Simdi.Year.ToString(Akd.Inv)) / (Akd.F(k["kapasite_ton_yil"]) * 1000) * 100, 1) : null);
             d.Sanal("tesis", "canli_biyokutle", (k, app) => Akd.F(app.Db.Deger("SELECT COALESCE(SUM(`biyokutle_kg`), 0) FROM `balik_parti` WHERE `tesis_id` = ? AND `durum` = 'aktif'", k.Id)));
             d.KaydetOnce("tesis", (k, eski, app, _) => TesisOnce(k, eski, app));
             d.DetayEk("tesis", (k, app) => AkdArayuz.TesisOzeti(k, app));
@@ -146,7 +146,7 @@ namespace AkuaDefter
             // Density is kg per m³ of the active batch. It is null when the unit has no active
             // batch or no positive volume.
             d.Sanal("unite", "yogunluk", (k, app) => Cevir.Bos(k["aktif_parti_id"]) || Akd.F(k["hacim_m3"]) <= 0 ? null
-                : (object)Akd.R(Akd.F(app.Db.Deger("SELECT `biyokutle_kg` FROM `balik_parti` WHERE `id` = ?", Cevir.Tam(k["aktif_parti_id"]))) / Akd.F(k["hacim_m3"]), 1));
+                : Akd.R(Akd.F(app.Db.Deger("SELECT `biyokutle_kg` FROM `balik_parti` WHERE `id` = ?", Cevir.Tam(k["aktif_parti_id"]))) / Akd.F(k["hacim_m3"]), 1));
             d.KaydetOnce("unite", (k, eski, app, _) => UniteOnce(k, eski, app));
             d.KaydetSonra("unite", (k, eski, app, _) =>
             {
@@ -158,7 +158,7 @@ namespace AkuaDefter
             d.SatirRengi("unite", (k, _) => k.Metin("durum") is "bakimda" or "arizali" ? "kirmizi" : (k.Metin("durum") == "dinlenmede" ? "sari" : null));
 
             // ---------- MALZEME + LOT
-            d.KaydetSonra("malzeme", (k, _, app, _2) => Akd.StokYenileIste(app, k.Id));
+            d.KaydetSonra("malzeme", (k, _, app, _) => Akd.StokYenileIste(app, k.Id));
             // Red when stock is at or below the critical level, or when the remaining days of
             // stock are under the lead time plus a 3-day margin.
             d.SatirRengi("malzeme", (k, _) => (Akd.F(k["kritik_stok"]) > 0 && Akd.F(k["mevcut_stok"]) <= Akd.F(k["kritik_stok"]))
@@ -200,7 +200,7 @@ namespace AkuaDefter
             d.SatirRengi("balik_parti", (k, _) => k.Metin("hasat_kilidi") == "ihbar" ? "kirmizi" : (k.Metin("hasat_kilidi") == "arinma" ? "mavi" : (k.Metin("durum") != "aktif" ? "gri" : null)));
 
             // ---------- GÜNLÜK KAYIT
-            d.KaydetOnce("gunluk_kayit", (k, eski, app, _) =>
+            d.KaydetOnce("gunluk_kayit", (k, eski, app, kalemler) =>
             {
                 // The approver is stamped only on the change into approved. Field-role users
                 // cannot make that change.
@@ -209,7 +209,7 @@ namespace AkuaDefter
                     if (Akd.Rol(app) == "saha") throw new Hata("Günlük kaydı yalnızca üretim sorumlusu onaylayabilir.");
                     k["onaylayan"] = app.Kimlik.Kullanici?.Id;
                 }
-                return Akd.GunlukOnce(k, eski, app, _);
+                return Akd.GunlukOnce(k, eski, app, kalemler);
             });
             d.KaydetSonra("gunluk_kayit", (k, eski, app, _) => Akd.GunlukSonra(k, eski, app));
             d.SilOnce("gunluk_kayit", (k, app) => Akd.GunlukSilOnce(k, app));
@@ -229,12 +229,12 @@ namespace AkuaDefter
             d.SatirRengi("su_olcum", (k, _) => k.Metin("alarm_durumu") == "alarm" ? "kirmizi" : (k.Metin("alarm_durumu") == "uyari" ? "sari" : null));
 
             // ---------- ÖRNEK TARTIM
-            d.KaydetOnce("ornek_tartim", (k, eski, app, _) =>
+            d.KaydetOnce("ornek_tartim", (k, eski, app, kalemler) =>
             {
                 // A new weighing by a field-role user never updates biomass.
                 if (eski == null && Akd.Rol(app) == "saha") k["biyokutle_guncelle"] = 0;
                 if (eski != null && Cevir.Tam(eski["balik_parti_id"]) != Cevir.Tam(k["balik_parti_id"])) Akd.Hafiza("ot_eski_" + eski.Id, Cevir.Tam(eski["balik_parti_id"]), false);
-                return Akd.TartimOnce(k, eski, app, _);
+                return Akd.TartimOnce(k, eski, app, kalemler);
             });
             d.KaydetSonra("ornek_tartim", (k, eski, app, _) =>
             {
@@ -261,14 +261,14 @@ namespace AkuaDefter
             d.SatirRengi("tedavi", (k, _) => Cevir.Tam(k["ihbar_gerekli"]) == 1 && Cevir.Tam(k["ihbar_kilidi_kaldirildi"]) != 1 ? "kirmizi" : (k.Metin("arinma_durumu") == "suruyor" ? "mavi" : null));
 
             // ---------- HASAT
-            d.KaydetOnce("hasat", (k, eski, app, _) => Akd.HasatOnce(k, eski, app, _));
+            d.KaydetOnce("hasat", (k, eski, app, kalemler) => Akd.HasatOnce(k, eski, app, kalemler));
             d.KaydetSonra("hasat", (k, eski, app, _) => Akd.HasatSonra(k, eski, app));
             d.SilSonra("hasat", (k, app) => Akd.HasatSilSonra(k, app));
             d.SatirRengi("hasat", (k, _) => Cevir.Tam(k["kilit_asildi"]) == 1 ? "kirmizi" : (k.Metin("lot_durum") == "sevk_edildi" ? "gri" : null));
 
             // ---------- SEVKİYAT
             d.Varsayilan("sevkiyat", "kdv_orani", app => app.SektorAyar("kdv_orani", 1));
-            d.KaydetOnce("sevkiyat", (k, eski, app, _) => Akd.SevkOnce(k, eski, app, _));
+            d.KaydetOnce("sevkiyat", (k, eski, app, kalemler) => Akd.SevkOnce(k, eski, app, kalemler));
             d.KaydetSonra("sevkiyat", (k, eski, app, _) => Akd.SevkSonra(k, eski, app));
             d.SilOnce("sevkiyat", (k, app) => Akd.SevkSilOnce(k, app));
             d.SilSonra("sevkiyat", (k, app) => Akd.SevkSilSonra(k, app));
@@ -323,12 +323,12 @@ namespace AkuaDefter
             if (hzr != 0) yield return new EkranSenaryosu("sayfa-saha-girisi-tablo", "s:saha-girisi", new { tesis = hzr, mod = "tablo" });
             if (kbn != 0) yield return new EkranSenaryosu("sayfa-saha-girisi-keban", "s:saha-girisi", new { tesis = kbn });
             if (kbn != 0) yield return new EkranSenaryosu("sayfa-ciftlik-haritasi-kilit", "s:ciftlik-haritasi", new { tesis = kbn, olcut = "kilit" });
-            var bp = app.Db.DegerTam("SELECT `id` FROM `balik_parti` WHERE `durum` = 'aktif' ORDER BY `biyokutle_kg` DESC LIMIT 1");
-            if (bp != 0) yield return new EkranSenaryosu("sayfa-parti-analiz-parti", "s:parti-analiz", new { parti = bp });
-            var ih = app.Db.DegerTam("SELECT `id` FROM `balik_parti` WHERE `hasat_kilidi` = 'ihbar' LIMIT 1");
-            if (ih != 0) yield return new EkranSenaryosu("sayfa-parti-analiz-ihbar", "s:parti-analiz", new { parti = ih });
-            var hb = app.Db.DegerTam("SELECT `id` FROM `sevkiyat` WHERE `fiyat_durum` = 'hal_bekliyor' LIMIT 1");
-            if (hb != 0) yield return new EkranSenaryosu("sayfa-hal-mutabakat-sevk", "s:hal-mutabakat", new { sevk = hb });
+            var enBuyukParti = app.Db.DegerTam("SELECT `id` FROM `balik_parti` WHERE `durum` = 'aktif' ORDER BY `biyokutle_kg` DESC LIMIT 1");
+            if (enBuyukParti != 0) yield return new EkranSenaryosu("sayfa-parti-analiz-parti", "s:parti-analiz", new { parti = enBuyukParti });
+            var ihbarliParti = app.Db.DegerTam("SELECT `id` FROM `balik_parti` WHERE `hasat_kilidi` = 'ihbar' LIMIT 1");
+            if (ihbarliParti != 0) yield return new EkranSenaryosu("sayfa-parti-analiz-ihbar", "s:parti-analiz", new { parti = ihbarliParti });
+            var halBekleyenSevk = app.Db.DegerTam("SELECT `id` FROM `sevkiyat` WHERE `fiyat_durum` = 'hal_bekliyor' LIMIT 1");
+            if (halBekleyenSevk != 0) yield return new EkranSenaryosu("sayfa-hal-mutabakat-sevk", "s:hal-mutabakat", new { sevk = halBekleyenSevk });
             yield return new EkranSenaryosu("rapor-olum-analizi", "r:olum-analizi");
             yield return new EkranSenaryosu("rapor-ilac-defteri", "r:ilac-defteri");
         }
