@@ -73,7 +73,7 @@ namespace AkuaDefter
         public sealed record KapasiteDurumu(
             double Uretim, double Kapasite, double? Yuzde, double Projeksiyon, double? ProjYuzde);
 
-        public sealed partial record SevkTutarlari(
+        public sealed record SevkTutarlari(
             double Kdv, double Komisyon, double Rusum,
             double Stopaj, double Kesinti, double Net);
 
