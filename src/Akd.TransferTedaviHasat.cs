@@ -371,8 +371,8 @@ public static partial class Akd
             // On an edit of the same batch the minimum fasting time is not enforced again.
             if (min > 0 && saat < min && Metin(k["aclik_gerekcesi"]).Length == 0 && !ayniParti)
                 throw new Hata("Aç bırakma süresi " + Tr.SayiKisa(saat, 1) + " saat; "
-                                       + (tur?.MetinVeyaNull("ad") ?? "bu tür") + " için en az " + Tr.SayiKisa(min, 4)
-                                       + " saat olmalı. Hasadı erteleyin ya da aç bırakma gerekçesini yazın.");
+                               + (tur?.MetinVeyaNull("ad") ?? "bu tür") + " için en az " + Tr.SayiKisa(min, 4)
+                               + " saat olmalı. Hasadı erteleyin ya da aç bırakma gerekçesini yazın.");
         }
         // Lines passed in with the save are used first. Otherwise the stored lines of the existing
         // harvest are used, and for a new harvest there are none.
